@@ -2,7 +2,6 @@
  * Converts stored configuration codes into paper sizes, scan types and a flag, and makes sure a
  * persistent client ID exists.
  */
-using Dynamsoft.Twain;
 using QUANONEX.Scanner.Common;
 using QUANONEX.Scanner.Database;
 using System;

@@ -32,7 +32,7 @@ namespace QUANONEX.Scanner.Biz
         {
             universe = new biz_thread();
             universe.start();
-            Socket.biz_changeScan.change_scanner = _method;
+            Socket.biz_changeScan.change_scanner = new Socket.del_change_sanner(_method);
             config_manager.Init(config);
             current_object = this;
             main_window = _main;

@@ -34,30 +34,4 @@ namespace QUANONEX.Scanner.Biz
 
         public long SN { get; set; }
     }
-
-    /// <summary>
-    /// 针对2面扫描的文件
-    /// </summary>
-    public class file_batch_info: cmd_startScan2
-    {
-        /// <summary>
-        /// Every new object starts at side 1, page 1, so a fresh record points at the first face of
-        /// the first page until the scan moves it on.
-        /// </summary>
-        public file_batch_info()
-        {
-            current_side = 1;
-            current_page = 1;         
-            
-        }
-        /// <summary>
-        /// 当前面
-        /// </summary>
-        public int current_side { get; set; }
-
-        /// <summary>
-        /// 当前页
-        /// </summary>
-        public int current_page { get; set; }
-    }
 }

@@ -1,5 +1,5 @@
 using System;
-using engine_twain32;
+using static QUANONEX.Scanner.Biz.engine_twain32;
 
 namespace QUANONEX.Scanner.Biz.Socket
 {

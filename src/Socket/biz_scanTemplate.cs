@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using engine_twain32;
+using static QUANONEX.Scanner.Biz.engine_twain32;
 using QUANONEX.Scanner.Common;
 using Saraff.Twain;
 

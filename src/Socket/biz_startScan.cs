@@ -143,7 +143,7 @@ namespace QUANONEX.Scanner.Biz.Socket
                 string ff = @"D:\test2\1\{0}.jpg";
                 for (int i = 1; i <= 5; i++)
                 {
-                    Common.file_info fileInfo = file_manager.get_file_info2();
+                    file_info fileInfo = file_manager.get_file_info2();
                     string file = fileInfo.file_full_name.Replace(".bmp", ".jpg");
                     string source = string.Format(ff, i.ToString());
                     System.IO.File.Copy(source, file);

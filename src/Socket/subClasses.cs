@@ -5,7 +5,6 @@
  * call that returns a response entity. The nested objects for response data and scanner settings
  * are created in constructors, so a freshly built instance starts with them non-null.
  */
-using QUANONEX.Scanner.Common.ViewModel.Business;
 using System.Threading.Tasks;
 
 namespace QUANONEX.Scanner.Biz.Socket
