@@ -171,8 +171,8 @@ namespace QUANONEX.Scanner.Biz {
                     // WIA's own file is first written to a _tmp path, then re-encoded by zipImage
                     // under the final name. delSrc is false, so the _tmp files stay in dir. Both
                     // names carry a timestamp down to milliseconds.
-                    string tempSavePath = dir + "\\_tmp" + DateTime.Now.ToString("MMddHHmmssfff") + ".tif";
-                    string savePath = dir + "\\测试" + DateTime.Now.ToString("MMddHHmmssfff") + "_A.tif";
+                    string tempSavePath = dir + Path.DirectorySeparatorChar + "_tmp" + DateTime.Now.ToString("MMddHHmmssfff") + ".tif";
+                    string savePath = dir + Path.DirectorySeparatorChar + "测试" + DateTime.Now.ToString("MMddHHmmssfff") + "_A.tif";
                     imageFileA.SaveFile(tempSavePath);
                     zipImage(tempSavePath, savePath, false);
                 }
@@ -180,8 +180,8 @@ namespace QUANONEX.Scanner.Biz {
                     // A second transfer from the same item gives the back side.
                     ImageFile imageFileB = (cd.ShowTransfer(item, WIA.FormatID.wiaFormatTIFF, true) as ImageFile); //然后把图片保存起来 ，图片名称为"测试_A.tif" 和 "测试_B.tif" 
                     if (imageFileB != null) {
-                        string tempSavePath = dir + "\\_tmp" + DateTime.Now.ToString("MMddHHmmssfff") + ".tif";
-                        string savePath = dir + "\\测试" + DateTime.Now.ToString("MMddHHmmssfff") + "_B.tif";
+                        string tempSavePath = dir + Path.DirectorySeparatorChar + "_tmp" + DateTime.Now.ToString("MMddHHmmssfff") + ".tif";
+                        string savePath = dir + Path.DirectorySeparatorChar + "测试" + DateTime.Now.ToString("MMddHHmmssfff") + "_B.tif";
                         imageFileB.SaveFile(tempSavePath);
                         zipImage(tempSavePath, savePath, false);
                     }

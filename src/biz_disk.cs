@@ -1,8 +1,8 @@
 /*
  * Reports free space on the drive that holds a path, either as short text such as "12G" or as a
  * number of GiB, and turns the configured dataDir's free space into a status code. Every lookup
- * goes through GetHardDiskFreeSpace, which uses only the drive letter, so all folders on one drive
- * report the same value.
+ * goes through GetHardDiskFreeSpace, which uses only the drive (root) that holds the path, so all
+ * folders on one drive report the same value.
  */
 using QUANONEX.Scanner.Biz.Socket;
 using QUANONEX.Scanner.Common;
@@ -24,7 +24,7 @@ namespace QUANONEX.Scanner.Biz {
             String freeSpaceString = string.Empty;
             try {
                 if (path != null && path.Length > 2) {
-                    double freeSpace = GetHardDiskFreeSpace(path.Substring(0, 1));
+                    double freeSpace = GetHardDiskFreeSpace(path);
                     if (freeSpace > 10) {
                         freeSpaceString = ((int)freeSpace).ToString() + "G";
                     } else if (freeSpace < 1) {
@@ -43,24 +43,25 @@ namespace QUANONEX.Scanner.Biz {
         public static double getDataDirLeftSpace_double(String path) {
             // There is no guard here: a null or empty path throws, and check_disk_status catches
             // that.
-            double freeSpace = GetHardDiskFreeSpace(path.Substring(0, 1));
+            double freeSpace = GetHardDiskFreeSpace(path);
             return freeSpace;
         }
 
         /// <summary>
-        /// Builds a root such as "D:\" from the letter and compares it with DriveInfo.Name,
-        /// upper-casing the letter so that "d" matches. The byte count is divided by 1024³, so the
-        /// result is in GiB. A path without a drive letter, such as a UNC share, matches nothing
-        /// and returns 0.
+        /// Picks the drive whose root, such as "D:\" or a mount point like "/", is the longest
+        /// start of the full path, ignoring case so that "d:\" matches. The byte count is divided
+        /// by 1024³, so the result is in GiB. A path on no listed drive, such as a UNC share,
+        /// matches nothing and returns 0.
         /// </summary>
         private static double GetHardDiskFreeSpace(string str_HardDiskName) {
             double totalFreeSpace = 0.0;
-            str_HardDiskName = str_HardDiskName + ":" + "\\";
+            string root = "";
+            str_HardDiskName = Path.GetFullPath(str_HardDiskName);
             System.IO.DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
             foreach (DriveInfo drive in drives) {
-                if (drive.Name == str_HardDiskName.ToUpper()) {
+                if (str_HardDiskName.StartsWith(drive.Name, StringComparison.OrdinalIgnoreCase) && drive.Name.Length > root.Length) {
+                    root = drive.Name;
                     totalFreeSpace = (drive.TotalFreeSpace * 1.0 / (1024 * 1024 * 1024));
-                    break;
                 }
             }
             return totalFreeSpace;

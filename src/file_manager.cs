@@ -174,15 +174,15 @@ namespace QUANONEX.Scanner.Biz
                 // built from today's date and the session's subject and batch.
                 if (!string.IsNullOrEmpty(config_manager.Get("dataDir")))
                 {
-                    fi_path.Append(config_manager.Get("dataDir") + "\\");   //自定义数据存储目录
-                    fi_path.Append(DateTime.Now.ToString("yyyyMMdd") + "\\");
-                    fi_path.Append(current_scanner_parameter.subjectCode + "\\");
-                    fi_path.Append(current_scanner_parameter.batchNumber + "\\");
+                    fi_path.Append(config_manager.Get("dataDir") + Path.DirectorySeparatorChar);   //自定义数据存储目录
+                    fi_path.Append(DateTime.Now.ToString("yyyyMMdd") + Path.DirectorySeparatorChar);
+                    fi_path.Append(current_scanner_parameter.subjectCode + Path.DirectorySeparatorChar);
+                    fi_path.Append(current_scanner_parameter.batchNumber + Path.DirectorySeparatorChar);
                 }
             }
             string _path = fi_path.ToString();
-            string ready_path = _path + "ready\\";
-            string complete_path = _path + "complete\\";
+            string ready_path = _path + "ready" + Path.DirectorySeparatorChar;
+            string complete_path = _path + "complete" + Path.DirectorySeparatorChar;
 
             // The ready and complete folders are created under that folder when missing. If
             // dataDir is unset or there is no session, the path stays empty, nothing is created

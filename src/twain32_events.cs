@@ -50,7 +50,7 @@ namespace QUANONEX.Scanner.Biz
                     {
                         // Test scans are saved as bmp files named by time to the millisecond,
                         // outside the batch numbering.
-                        e.FileName = config_manager.Get("dataDir") + "\\" + string.Format("测试{0}.{1}", DateTime.Now.ToString("MMddHHmmssfff"), "bmp");
+                        e.FileName = config_manager.Get("dataDir") + System.IO.Path.DirectorySeparatorChar + string.Format("测试{0}.{1}", DateTime.Now.ToString("MMddHHmmssfff"), "bmp");
                     }
                     else
                     {
@@ -114,10 +114,10 @@ namespace QUANONEX.Scanner.Biz
             }
         }
 
-        private static Twain32 engine
+        internal static Twain32 engine
         {
             get;
-            set;
+            private set;
         }
 
         public static void Init(Twain32 _engine)

@@ -1,0 +1,65 @@
+/*
+ * Scans once through the source's own window, on a Twain32 of its own with its own thread and
+ * hidden form (biz_thread); the pages go through twain32_events and file_manager like any scan.
+ */
+using QUANONEX.Scanner.Biz.twain32.form;
+using Saraff.Twain;
+using System;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace QUANONEX.Scanner.Biz
+{
+    public class biz_pop
+    {
+        private biz_thread universe = new biz_thread();
+        /// <summary>
+        /// The engine twain32_events named before this one took its place; close gives it back.
+        /// </summary>
+        private Twain32 main_engine = twain32_events.engine;
+        private ManualResetEvent done = new ManualResetEvent(false);
+        private Exception error;
+
+        /// <summary>
+        /// Returns when the source is done; a cancel in its window, or any other error of the
+        /// acquire, is thrown.
+        /// </summary>
+        public void scan(int dsIndex)
+        {
+            frmHandler.ready.Reset();
+            universe.start();
+            frmHandler.ready.WaitOne();
+            universe.frm_handler.Invoke(new Action(() =>
+            {
+                universe.engine.AcquireError -= twain32_events._twain32_AcquireError;
+                universe.engine.AcquireError += (s, e) =>
+                {
+                    error = e.Exception;
+                    done.Set();
+                };
+                universe.engine.AcquireCompleted += (s, e) => done.Set();
+                universe.engine.ShowUI = true;
+                universe.engine.OpenDSM();
+                universe.engine.SourceIndex = dsIndex;
+                universe.engine.OpenDataSource();
+                universe.engine.Acquire();
+            }));
+            done.WaitOne();
+            if (error != null)
+            {
+                throw error;
+            }
+        }
+
+        public void close()
+        {
+            universe.frm_handler.Invoke(new Action(() =>
+            {
+                universe.engine.CloseDataSource();
+                universe.engine.CloseDSM();
+                Application.ExitThread();
+            }));
+            twain32_events.Init(main_engine);
+        }
+    }
+}
