@@ -37,6 +37,7 @@ namespace QUANONEX.Scanner.Biz.Socket
                 config_environment.web_parameter.uploadUrl = data.uploadUrl;
                 config_environment.web_parameter.jsonParam = data.jsonParam;
                 config_environment.web_parameter.token = data.token;
+                config_environment.current_invoker = connId;
 
                 config_environment.scan_state = true;
                 on_startScan(data.uploadUrl);
