@@ -22,6 +22,8 @@ def utf8(text):
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"  # keeps the uploader's connections open, as a web server does
+
     def reply(self, status, body, ctype="application/json; charset=utf-8"):
         self.send_response(status)
         self.send_header("Content-Type", ctype)

@@ -117,6 +117,20 @@ namespace QUANONEX.Scanner.Tests
             }
         }
 
+        /// <summary>
+        /// startScan of a batch of subject S1 to the upload-server stand-in; its reply.
+        /// </summary>
+        public JObject start_scan(web_page page, string batch, int paperSchema, string token = "t", int useDriveUI = 0)
+        {
+            page.send(new { action = "startScan", batchNumber = batch, subjectCode = "S1", uploadUrl = upload_url, token, paperSchema, useDriveUI });
+            return page.wait("startScan");
+        }
+
+        public static string new_batch()
+        {
+            return "B" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
         public void empty_feeder()
         {
             foreach (string file in Directory.GetFiles(feeder))
@@ -161,9 +175,12 @@ namespace QUANONEX.Scanner.Tests
         /// <summary>
         /// Waits out the program's limit on repeating one action before sending.
         /// </summary>
-        public void send(object cmd)
+        public void send(object cmd, bool pause = true)
         {
-            Thread.Sleep(350);
+            if (pause)
+            {
+                Thread.Sleep(350);
+            }
             ws.Send(Encoding.UTF8.GetBytes(cmd as string ?? JsonConvert.SerializeObject(cmd)));
         }
 
