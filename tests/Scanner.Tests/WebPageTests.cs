@@ -133,9 +133,12 @@ namespace QUANONEX.Scanner.Tests
         public void upload_again_sends_each_failed_sheet_and_is_refused_while_scanning()
         {
             string batch;
+            using (web_page scanning_page = new web_page())
+            {
+                batch = scan_without_token(scanning_page, 2);
+            }
             using (web_page page = new web_page())
             {
-                batch = scan_without_token(page, 2);
                 config_environment.scan_state = true;
                 page.send(new { action = "reUpload", subjectCode = "S1", batchNumber = batch, uploadUrl = ProgramFixture.upload_url, token = "t", jsonParam = "{}" });
                 Assert.Equal(500, (int)page.wait("reUploadError")["code"]);

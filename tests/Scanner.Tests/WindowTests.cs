@@ -1,0 +1,67 @@
+using QUANONEX.Scanner.Biz;
+using QUANONEX.Scanner.Properties;
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace QUANONEX.Scanner.Tests
+{
+    [Collection("program")]
+    public class WindowTests
+    {
+        private ProgramFixture program;
+
+        public WindowTests(ProgramFixture program)
+        {
+            this.program = program;
+            program.empty_feeder();
+        }
+
+        private Control control(string text_start)
+        {
+            return program.main.Controls.Cast<Control>().First(x => x.Text.StartsWith(text_start));
+        }
+
+        private void click(string text)
+        {
+            Button button = (Button)control(text);
+            program.main.Invoke(new Action(() => button.PerformClick()));
+        }
+
+        [Fact]
+        public void test_buttons_save_one_or_two_sides_show_the_folder_and_tell_the_web_page_nothing()
+        {
+            program.load_feeder(3);
+            using (web_page page = new web_page())
+            {
+                page.wait("connectMessage");
+                click("界面测试 单页");
+                ProgramFixture.wait_until(() => Directory.GetFiles(program.data_dir, "测试*.jpeg").Length == 1, "one side not saved");
+                ProgramFixture.wait_until(() => !config_environment.scan_state, "test scan not ended");
+                Assert.Equal(program.data_dir, File.ReadAllLines(program.explorer_log).Last());
+
+                click("界面测试 双页");
+                ProgramFixture.wait_until(() => Directory.GetFiles(program.data_dir, "测试*.jpeg").Length == 3, "two sides not saved");
+                ProgramFixture.wait_until(() => !config_environment.scan_state, "test scan not ended");
+                Assert.Empty(Directory.GetFiles(program.data_dir, "*.bmp"));
+                Assert.Empty(page.drain(1500));
+            }
+        }
+
+        [Fact]
+        public void data_folder_is_kept_and_its_free_space_and_statistics_shown()
+        {
+            string other = Path.Combine(Path.GetDirectoryName(program.data_dir), "other");
+            program.main.Invoke(new Action(() => program.main.set_data_dir(other)));
+            Assert.Equal(other, new Settings().dataDir);
+            Assert.Contains(other, control("数据存放位置").Text);
+            program.main.Invoke(new Action(() => program.main.set_data_dir(program.data_dir)));
+            Assert.Equal(program.data_dir, new Settings().dataDir);
+
+            Assert.Matches(@"^剩余空间：[1-9][0-9.]*[GM]$", control("剩余空间").Text);
+            Assert.StartsWith("累计扫描", control("累计扫描").Text);
+        }
+    }
+}
