@@ -186,7 +186,7 @@ namespace QUANONEX.Scanner.Biz
 
             // The ready and complete folders are created under that folder when missing. If
             // dataDir is unset or there is no session, the path stays empty, nothing is created
-            // and the relative "ready\\" is returned.
+            // and the relative "ready" folder is returned.
             if (!string.IsNullOrEmpty(_path))
             {
                 if (!Directory.Exists(_path))
