@@ -112,15 +112,8 @@ namespace QUANONEX.Scanner.Biz
 
         private static string content_type(string ext)
         {
-            switch (ext.ToLowerInvariant())
-            {
-                case ".png": return "image/png";
-                case ".bmp": return "image/bmp";
-                case ".gif": return "image/gif";
-                case ".tif":
-                case ".tiff": return "image/tiff";
-                default: return "image/jpeg";
-            }
+            // 扫描页存为 jpeg，tiff 压缩时为 tif
+            return ext.ToLowerInvariant() == ".tif" ? "image/tiff" : "image/jpeg";
         }
     }
 }

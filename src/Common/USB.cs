@@ -21,10 +21,7 @@ namespace QUANONEX.Scanner.Common
                         list.Add(new PnPEntityInfo
                         {
                             PNPDeviceID = entity["PNPDeviceID"] as string ?? "",
-                            Name = entity["Name"] as string,
-                            Description = entity["Description"] as string,
-                            Service = entity["Service"] as string,
-                            Status = entity["Status"] as string
+                            Name = entity["Name"] as string
                         });
                     }
                 }

@@ -21,7 +21,6 @@ namespace QUANONEX.Scanner.Common
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = contentType + "; boundary=" + boundary;
-            request.KeepAlive = true;
             request.Headers.Add("token", token ?? "");
 
             using (MemoryStream body = new MemoryStream())

@@ -16,7 +16,7 @@ namespace Saraff.Twain
 
     public enum TwCC : ushort
     {
-        Success = 0, Bummer = 1, LowMemory = 2, NoDS = 3, MaxConnections = 4, OperationError = 5, BadCap = 6,
+        Bummer = 1, LowMemory = 2, NoDS = 3, MaxConnections = 4, OperationError = 5, BadCap = 6,
         BadProtocol = 9, BadValue = 10, SeqError = 11, PaperJam = 20
     }
 
