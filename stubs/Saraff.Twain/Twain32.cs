@@ -1,8 +1,11 @@
 /*
  * Stand-in for the Saraff.Twain TWAIN engine, with stand-in scanners behind it. The scanners are the
  * product names in SCANNER_SOURCES (';' between them); the feeder is the folder SCANNER_FEEDER, whose
- * files, in ordinal name order, are the sides of paper (one file a side). A transfer writes the side as a
- * BMP to the file the handler names and takes it out of the feeder; a side that is no image jams.
+ * files, in ordinal name order, are the sides of paper (one file a side). Like a real scanner it feeds
+ * at its own pace: each side takes about 100 ms on the engine's thread. A transfer takes the side out of
+ * the feeder; in File mode (XferMech) it writes the side as a BMP to the file the handler names, in any
+ * other mode it only raises EndXfer. A side that is no image jams; a cancelled file transfer ends the
+ * acquire with AcquireCompleted, as the library does.
  */
 using System;
 using System.Collections.Generic;
@@ -11,6 +14,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Saraff.Twain
@@ -178,7 +182,9 @@ namespace Saraff.Twain
         {
             try
             {
-                string side = feeder().FirstOrDefault(), file;
+                // 进一面约 100 ms
+                Thread.Sleep(100);
+                string side = feeder().FirstOrDefault(), file = null;
                 int count = (int)caps[TwCap.XferCount].value;
                 if (n == 0 && side == null)
                 {
@@ -192,24 +198,25 @@ namespace Saraff.Twain
                 // 先进纸（卡纸在此报出），再请调用方给文件名
                 using (Bitmap image = read(side, (TwPixelType)caps[TwCap.PixelType].value))
                 {
-                    SetupFileXferEventArgs setup = new SetupFileXferEventArgs();
-                    SetupFileXferEvent?.Invoke(this, setup);
-                    if (setup.Cancel)
+                    // 只有文件传输才存文件
+                    if ((TwSX)caps[TwCap.XferMech].value == TwSX.File)
                     {
-                        return;
+                        SetupFileXferEventArgs setup = new SetupFileXferEventArgs();
+                        SetupFileXferEvent?.Invoke(this, setup);
+                        if (setup.Cancel)
+                        {
+                            AcquireCompleted?.Invoke(this, EventArgs.Empty);
+                            return;
+                        }
+                        image.Save(setup.FileName, ImageFormat.Bmp);
+                        file = setup.FileName;
                     }
-                    image.Save(setup.FileName, ImageFormat.Bmp);
-                    file = setup.FileName;
-                }
-                // 分辨率写进 BMP 头（每米像素数）；libgdiplus 保存时总写 96 dpi
-                using (BinaryWriter w = new BinaryWriter(new FileStream(file, FileMode.Open, FileAccess.Write)))
-                {
-                    w.Seek(38, SeekOrigin.Begin);
-                    w.Write((int)Math.Round((float)caps[TwCap.XResolution].value / 0.0254));
-                    w.Write((int)Math.Round((float)caps[TwCap.YResolution].value / 0.0254));
                 }
                 File.Delete(side);
-                FileXferEvent?.Invoke(this, new FileXferEventArgs(file));
+                if (file != null)
+                {
+                    FileXferEvent?.Invoke(this, new FileXferEventArgs(file));
+                }
                 XferDone?.Invoke(this, new XferDoneEventArgs());
                 EndXfer?.Invoke(this, new EndXferEventArgs());
                 ((Control)Parent).BeginInvoke(new Action(() => xfer(n + 1)));
