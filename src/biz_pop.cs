@@ -1,6 +1,7 @@
 /*
  * Scans once through the source's own window, on a Twain32 of its own with its own thread and
- * hidden form (biz_thread); the pages go through twain32_events and file_manager like any scan.
+ * hidden form (biz_thread), set up like the main one (file transfer and the scanner's settings); the
+ * pages go through twain32_events and file_manager like any scan.
  */
 using QUANONEX.Scanner.Biz.twain32.form;
 using Saraff.Twain;
@@ -42,6 +43,7 @@ namespace QUANONEX.Scanner.Biz
                 universe.engine.OpenDSM();
                 universe.engine.SourceIndex = dsIndex;
                 universe.engine.OpenDataSource();
+                biz_property_scanner_to_engine.Set(universe.engine, scanner_manager.get_scanner(dsIndex));
                 universe.engine.Acquire();
             }));
             done.WaitOne();
