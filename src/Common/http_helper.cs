@@ -11,7 +11,7 @@ namespace QUANONEX.Scanner.Common
     {
         /// <summary>
         /// 一次 multipart/form-data POST 上传所有文件（字段 fileField）和表单字段，token 放在请求头。
-        /// 返回服务器回复；HTTP 错误状态也返回其回复；网络失败抛出异常（超时的消息含 timeout）。
+        /// 返回服务器回复；HTTP 错误状态与网络失败抛出 WebException（超时的消息含 timeout）。
         /// </summary>
         public static string HttpUploadFile2(string url, List<string> files, string fileField, string contentType, string token, NameValueCollection form)
         {
@@ -59,13 +59,7 @@ namespace QUANONEX.Scanner.Common
                 }
                 catch (WebException ex)
                 {
-                    if (ex.Response != null)
-                    {
-                        using (WebResponse response = ex.Response)
-                        {
-                            return read(response);
-                        }
-                    }
+                    ex.Response?.Close();
                     if (ex.Status == WebExceptionStatus.Timeout)
                     {
                         throw new WebException("timeout: " + ex.Message, ex, ex.Status, null);
