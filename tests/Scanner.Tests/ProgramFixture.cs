@@ -118,11 +118,11 @@ namespace QUANONEX.Scanner.Tests
         }
 
         /// <summary>
-        /// startScan of a batch of subject S1 to the upload-server stand-in; its reply.
+        /// startScan of a batch of subject S1, to the upload-server stand-in unless told otherwise; its reply.
         /// </summary>
-        public JObject start_scan(web_page page, string batch, int paperSchema, string token = "t", int useDriveUI = 0)
+        public JObject start_scan(web_page page, string batch, int paperSchema, string token = "t", int useDriveUI = 0, string uploadUrl = upload_url, string examId = "0")
         {
-            page.send(new { action = "startScan", batchNumber = batch, subjectCode = "S1", uploadUrl = upload_url, token, paperSchema, useDriveUI });
+            page.send(new { action = "startScan", batchNumber = batch, subjectCode = "S1", uploadUrl, token, paperSchema, useDriveUI, examId });
             return page.wait("startScan");
         }
 

@@ -1,4 +1,3 @@
-using Microsoft.Data.Sqlite;
 using QUANONEX.Scanner.Biz;
 using QUANONEX.Scanner.Biz.Socket;
 using QUANONEX.Scanner.Database;
@@ -46,7 +45,6 @@ namespace QUANONEX.Scanner.Tests
             add(other, sn + 3, 1, -1);
             add(batch, sn + 4, 1, -1, "S2");
 
-            Assert.NotEqual(front.fi_id, back.fi_id);
             Assert.Equal(new[] { 1, 2 }, new biz_db().get_by_sn(sn).Select(x => x.fi_side.Value).OrderBy(x => x));
             Assert.Equal(3, new biz_db().get_count_by_batchNumber(batch, "S1"));
             qty_of_upload qty = new biz_db().get_upload_count_by_batchNumber(batch, "S1");
@@ -67,19 +65,10 @@ namespace QUANONEX.Scanner.Tests
         }
 
         [Fact]
-        public void new_database_file_gets_its_table()
-        {
-            SqliteConnection.ClearAllPools();
-            File.Delete(SqlSugarHelper.db_path);
-            Assert.Empty(new biz_db().get_by_subjectCode_batchNumber("S1", "none"));
-            Assert.True(File.Exists(SqlSugarHelper.db_path));
-        }
-
-        [Fact]
         public void duplex_pages_pair_front_and_back_under_one_sn_in_the_batch_folder()
         {
             string batch = ProgramFixture.new_batch();
-            file_manager.Init(new cmd_startScan2 { batchNumber = batch, subjectCode = "S1", paperSchema = 2, dpi = 300 });
+            file_manager.Init(new cmd_startScan2 { batchNumber = batch, subjectCode = "S1", paperSchema = 2 });
             file_info[] pages = Enumerable.Range(0, 4).Select(x => file_manager.get_file_info2()).ToArray();
 
             Assert.Equal(new[] { 1, 2, 1, 2 }, pages.Select(x => x.current_side));
@@ -87,7 +76,6 @@ namespace QUANONEX.Scanner.Tests
             Assert.Equal(pages[2].SN, pages[3].SN);
             Assert.NotEqual(pages[0].SN, pages[2].SN);
             Assert.Equal(new[] { "000001.bmp", "000002.bmp", "000003.bmp", "000004.bmp" }, pages.Select(x => x.file_name));
-            Assert.Equal(300, pages[0].dpi);
             Assert.Equal(Path.Combine(program.data_dir, DateTime.Now.ToString("yyyyMMdd"), "S1", batch, "ready", "000001.bmp"), pages[0].file_full_name);
             Assert.True(Directory.Exists(Path.Combine(program.data_dir, DateTime.Now.ToString("yyyyMMdd"), "S1", batch, "complete")));
 

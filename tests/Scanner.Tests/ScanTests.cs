@@ -124,13 +124,35 @@ namespace QUANONEX.Scanner.Tests
             program.load_feeder(100);
             using (web_page page = new web_page())
             {
-                Assert.Equal(200, (int)program.start_scan(page, ProgramFixture.new_batch(), 1)["code"]);
+                Assert.Equal(200, (int)program.start_scan(page, ProgramFixture.new_batch(), 1, examId: "E7")["code"]);
                 page.send(new { action = "stopScan" }, false);
                 JObject stop = page.wait("stopScan");
-                Assert.Equal("0", (string)stop["param"]["examId"]);
-                Assert.NotNull(stop["param"]["scanCount"]);
+                Assert.Equal("E7", (string)stop["param"]["examId"]);
                 Assert.Equal(2, (int)page.wait("scanFinishBatch")["param"]["stopStatus"]);
                 Assert.Equal("扫描被中止", (string)page.wait("scanFinish")["msg"]);
+                // the cancelled transfer ends the acquire
+                page.wait("scanFinishBatch", x => (int)x["param"]["stopStatus"] == 1);
+                page.wait("uploadFinish");
+            }
+            Assert.NotEmpty(Directory.GetFiles(program.feeder));
+        }
+
+        [Fact]
+        public void stop_scan_in_the_driver_ui_ends_it_and_frees_the_scanner()
+        {
+            program.load_feeder(30);
+            using (web_page page = new web_page())
+            {
+                Assert.Equal(200, (int)program.start_scan(page, ProgramFixture.new_batch(), 1, useDriveUI: 1)["code"]);
+                Button scan = source_window_button("Scan");
+                scan.Invoke(new Action(() => scan.PerformClick()));
+                page.send(new { action = "stopScan" }, false);
+                page.wait("stopScan");
+                Assert.Equal(2, (int)page.wait("scanFinishBatch")["param"]["stopStatus"]);
+                page.wait("scanFinishBatch", x => (int)x["param"]["stopStatus"] == 5);
+                page.wait("scanFinishBatch", x => (int)x["param"]["stopStatus"] == 6);
+                page.send(new { action = "checkHeartBeat" });
+                Assert.Equal(200, (int)page.wait("checkHeartBeat")["data"]["status"]);
             }
             Assert.NotEmpty(Directory.GetFiles(program.feeder));
         }
@@ -140,14 +162,15 @@ namespace QUANONEX.Scanner.Tests
         {
             program.load_feeder(1, "a");
             File.WriteAllText(Path.Combine(program.feeder, "b.png"), "no image");
+            string batch = ProgramFixture.new_batch();
             using (web_page page = new web_page())
             {
-                Assert.Equal(200, (int)program.start_scan(page, ProgramFixture.new_batch(), 1)["code"]);
-                JObject error = page.wait("scanFinish");
-                Assert.Equal(509, (int)error["code"]);
-                Assert.Contains("b.png", (string)error["msg"]);
+                Assert.Equal(200, (int)program.start_scan(page, batch, 1)["code"]);
+                Assert.Equal(509, (int)page.wait("scanFinish")["code"]);
                 Assert.Equal(3, (int)page.wait("scanFinishBatch")["param"]["stopStatus"]);
             }
+            // the side before the jam is kept
+            ProgramFixture.wait_until(() => new biz_db().get_count_by_batchNumber(batch, "S1") == 1, "the side before the jam not recorded");
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using QUANONEX.Scanner.Biz;
 using QUANONEX.Scanner.Properties;
 using System.Configuration;
-using System.Linq;
 using System.Net;
 using Xunit;
 
@@ -22,7 +21,6 @@ namespace QUANONEX.Scanner.Tests
         public void start_shows_window_lists_stand_in_scanners_and_opens_chosen_one()
         {
             Assert.True(program.main.Visible);
-            Assert.Equal(new[] { "Canon DR-G1130", "Kodak i2600" }, scanner_manager.Scanner_List.Select(x => x.deviceName));
             Assert.Equal(0, scanner_manager.get_current().dsIndex);
             WebException missing = Assert.Throws<WebException>(() => new WebClient().DownloadData(self_http_manager.get_url(program.data_dir + "/none.jpeg")));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);

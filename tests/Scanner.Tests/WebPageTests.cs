@@ -5,6 +5,9 @@ using QUANONEX.Scanner.Properties;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace QUANONEX.Scanner.Tests
@@ -22,13 +25,13 @@ namespace QUANONEX.Scanner.Tests
         }
 
         /// <summary>
-        /// A scan whose upload the exam server refuses (no token), so its sheets stay not uploaded.
+        /// A scan whose upload the exam server refuses (no token, or an upload address that fails), so its sheets stay not uploaded.
         /// </summary>
-        private string scan_without_token(web_page page, int sides)
+        private string scan_refused(web_page page, int sides, string uploadUrl = ProgramFixture.upload_url)
         {
             string batch = ProgramFixture.new_batch();
             program.load_feeder(sides);
-            Assert.Equal(200, (int)program.start_scan(page, batch, 1, token: "")["code"]);
+            Assert.Equal(200, (int)program.start_scan(page, batch, 1, token: "", uploadUrl: uploadUrl)["code"]);
             page.wait("uploadFinish");
             ProgramFixture.wait_until(() => new biz_db().get_by_subjectCode_batchNumber("S1", batch).Count(x => x.fi_upload_flag == -1) == sides, "uploads not refused");
             return batch;
@@ -97,7 +100,7 @@ namespace QUANONEX.Scanner.Tests
         {
             using (web_page page = new web_page())
             {
-                string batch = scan_without_token(page, 2);
+                string batch = scan_refused(page, 2);
                 page.send(new { action = "checkHeartBeat" });
                 JObject error = page.wait("checkHeartBeat");
                 Assert.Equal(509, (int)error["data"]["status"]);
@@ -116,12 +119,37 @@ namespace QUANONEX.Scanner.Tests
             }
         }
 
-        [Fact]
-        public void failed_counts_give_one_row_per_batch_asked_for()
+        /// <summary>
+        /// An upload address whose web server answers every request with 502 and an HTML page.
+        /// </summary>
+        private static HttpListener bad_gateway()
         {
+            HttpListener gateway = new HttpListener();
+            gateway.Prefixes.Add("http://127.0.0.1:18091/");
+            gateway.Start();
+            Task.Run(() =>
+            {
+                while (gateway.IsListening)
+                {
+                    HttpListenerContext context = gateway.GetContext();
+                    context.Request.InputStream.CopyTo(Stream.Null);
+                    byte[] html = Encoding.UTF8.GetBytes("<html><body><h1>502 Bad Gateway</h1></body></html>");
+                    context.Response.StatusCode = 502;
+                    context.Response.ContentType = "text/html";
+                    context.Response.OutputStream.Write(html, 0, html.Length);
+                    context.Response.Close();
+                }
+            });
+            return gateway;
+        }
+
+        [Fact]
+        public void failed_counts_give_one_row_per_batch_asked_for_and_count_uploads_refused_with_an_http_error()
+        {
+            using (HttpListener gateway = bad_gateway())
             using (web_page page = new web_page())
             {
-                string batch = scan_without_token(page, 2);
+                string batch = scan_refused(page, 2, "http://127.0.0.1:18091/upload");
                 page.send(new { action = "getFailedImage", subjectCode = "S1", batchList = new[] { batch, "none" } });
                 JArray rows = (JArray)page.wait("getFailedImage")["data"];
                 Assert.Equal(new[] { batch, "none" }, rows.Select(x => (string)x["batchNumber"]));
@@ -135,7 +163,7 @@ namespace QUANONEX.Scanner.Tests
             string batch;
             using (web_page scanning_page = new web_page())
             {
-                batch = scan_without_token(scanning_page, 2);
+                batch = scan_refused(scanning_page, 2);
             }
             using (web_page page = new web_page())
             {
@@ -156,7 +184,7 @@ namespace QUANONEX.Scanner.Tests
         {
             using (web_page page = new web_page())
             {
-                string batch = scan_without_token(page, 2);
+                string batch = scan_refused(page, 2);
                 var rows = new biz_db().get_by_subjectCode_batchNumber("S1", batch);
                 page.send(new { action = "deleteBatch", subjectCode = "S1", batchNumber = batch });
                 JObject reply = page.wait("deleteBatch");
@@ -184,13 +212,22 @@ namespace QUANONEX.Scanner.Tests
         }
 
         [Fact]
-        public void last_client_leaving_clears_the_scan_flag()
+        public void last_client_leaving_during_a_scan_stops_it_with_the_rest_left_in_the_feeder()
         {
+            program.load_feeder(30);
             web_page page = new web_page();
-            page.wait("connectMessage");
-            config_environment.scan_state = true;
+            Assert.Equal(200, (int)program.start_scan(page, ProgramFixture.new_batch(), 1)["code"]);
             page.Dispose();
             ProgramFixture.wait_until(() => !config_environment.scan_state, "scan flag kept", 10);
+            int left;
+            do
+            {
+                left = Directory.GetFiles(program.feeder).Length;
+                Thread.Sleep(500);
+            } while (left != Directory.GetFiles(program.feeder).Length);
+            Assert.NotEqual(0, left);
+            // the notices of the ended scan go out a second after it (biz_scanFinishBatch)
+            Thread.Sleep(2000);
         }
     }
 }

@@ -3,6 +3,7 @@ using QUANONEX.Scanner.Properties;
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Xunit;
 
@@ -34,6 +35,7 @@ namespace QUANONEX.Scanner.Tests
         public void test_buttons_save_one_or_two_sides_show_the_folder_and_tell_the_web_page_nothing()
         {
             program.load_feeder(3);
+            int sides = biz_scanHistory.get_history().total_sum;
             using (web_page page = new web_page())
             {
                 page.wait("connectMessage");
@@ -47,6 +49,8 @@ namespace QUANONEX.Scanner.Tests
                 ProgramFixture.wait_until(() => !config_environment.scan_state, "test scan not ended");
                 Assert.Empty(Directory.GetFiles(program.data_dir, "*.bmp"));
                 Assert.Empty(page.drain(1500));
+                // the statistics count the three sides
+                Assert.Equal((sides + 3).ToString(), Regex.Match(control("累计扫描").Text, @"^累计扫描 (\d+) 面").Groups[1].Value);
             }
         }
 
@@ -61,7 +65,6 @@ namespace QUANONEX.Scanner.Tests
             Assert.Equal(program.data_dir, new Settings().dataDir);
 
             Assert.Matches(@"^剩余空间：[1-9][0-9.]*[GM]$", control("剩余空间").Text);
-            Assert.StartsWith("累计扫描", control("累计扫描").Text);
         }
     }
 }
