@@ -25,7 +25,8 @@ namespace QUANONEX.Scanner.Tests
         }
 
         /// <summary>
-        /// A scan whose upload the exam server refuses (no token, or an upload address that fails), so its sheets stay not uploaded.
+        /// A scan whose upload is refused (no token, or an upload address that fails), so its sheets stay
+        /// not uploaded.
         /// </summary>
         private string scan_refused(web_page page, int sides, string uploadUrl = ProgramFixture.upload_url)
         {
