@@ -127,8 +127,11 @@ namespace QUANONEX.Scanner.Biz {
             System.Drawing.Bitmap srcBit = new System.Drawing.Bitmap(src);
 
             ImageCodecInfo ici = GetEncoderInfo("image/tiff");
-            srcBit.Save(dst, ici, ep);
-            srcBit.Dispose();
+            try {
+                srcBit.Save(dst, ici, ep);
+            } finally {
+                srcBit.Dispose();
+            }
             srcBit = null;
             if (delSrc) {
                 File.Delete(src);
@@ -143,13 +146,17 @@ namespace QUANONEX.Scanner.Biz {
         /// <param name="delSrc"></param>
         public static void zipImage_jpeg(String src, String dst, Boolean delSrc) {
             EncoderParameters ep = new EncoderParameters(1);
-            ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Compression, (long)EncoderValue.CompressionLZW);
+            // The JPEG encoder takes a quality, not a compression scheme; 75 is its default.
+            ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 75L);
 
             System.Drawing.Bitmap srcBit = new System.Drawing.Bitmap(src);
 
             ImageCodecInfo ici = GetEncoderInfo("image/jpeg");
-            srcBit.Save(dst, ici, ep);
-            srcBit.Dispose();
+            try {
+                srcBit.Save(dst, ici, ep);
+            } finally {
+                srcBit.Dispose();
+            }
             srcBit = null;
             if (delSrc) {
                 File.Delete(src);
