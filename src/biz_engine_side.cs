@@ -171,7 +171,7 @@ namespace QUANONEX.Scanner.Biz {
             if (mainHandle != IntPtr.Zero) {
                 EnumChildWindows(mainHandle, new CallBack(
                     (IntPtr h, int l) => {
-                        StringBuilder sb = new StringBuilder();
+                        StringBuilder sb = new StringBuilder(256);
                         GetClassName(h, sb, 255);
                         String text = sb.ToString();
                         if ("Static".Equals(text)) {
