@@ -104,7 +104,7 @@ namespace QUANONEX.Scanner.Biz
 
                 h.total_sum = total_sum;
                 h.last_start_time = latest_start_time;
-                h.last_scan_elapse = SecondToHour(batch_seconds);
+                h.last_scan_elapse = SecondToHour(all_seconds);
                 h.last_speed = (int)speed;
 
                 // Speeds under one page per second truncate to 0, and so does the speed while a

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -65,6 +66,18 @@ namespace QUANONEX.Scanner.Tests
             Assert.Equal(program.data_dir, new Settings().dataDir);
 
             Assert.Matches(@"^剩余空间：[1-9][0-9.]*[GM]$", control("剩余空间").Text);
+
+            // the time shown is the last batch's: a batch of 1.6 s, then a quick one
+            int sides = biz_scanHistory.get_history().total_sum;
+            biz_scanHistory.start_new();
+            Thread.Sleep(1600);
+            biz_scanHistory.add_history();
+            biz_scanHistory.end_new();
+            biz_scanHistory.start_new();
+            biz_scanHistory.add_history();
+            biz_scanHistory.end_new();
+            ProgramFixture.wait_until(() => control("累计扫描").Text.StartsWith("累计扫描 " + (sides + 2) + " 面"), "statistics not shown", 5);
+            Assert.Contains("上次用时 0分钟0秒", control("累计扫描").Text);
         }
     }
 }
