@@ -97,11 +97,11 @@ namespace QUANONEX.Scanner.Biz
         // 扫描成功传输所有页时触发事件。
         public static void _twain32_AcquireCompleted(object sender, EventArgs e)
         {
-            // Completion is reported before the history record is closed and before scan_state is
-            // cleared.
-            biz_scanFinishBatch.Work(1, false);
-            biz_scanHistory.end_new();
+            // As on the error path, scan_state is cleared and the history record closed before
+            // completion is reported, so a client reacting to the notice sees the scanner idle.
             config_environment.scan_state = false;
+            biz_scanHistory.end_new();
+            biz_scanFinishBatch.Work(1, false);
         }
         // 将图像保存到文件时发生。
         public static void _twain32_FileXferEvent(object sender, Twain32.FileXferEventArgs e)
