@@ -1,8 +1,8 @@
 /*
  * Tracks the TWAIN scanners the application offers and which one is current. Add collects the
- * engine's sources into tw_scanner_list. refresh_scanner_list publishes that list as scanner_list
- * whenever the set of names differs. The lookups, set_current and set_chosen work only on the
- * published list, and get_final_list narrows the TWAIN sources to brands whose USB device is
+ * engine's sources into tw_scanner_list. refresh_scanner_list publishes a copy of that list as
+ * scanner_list whenever the set of names differs. The lookups, set_current and set_chosen work only
+ * on the published list, and get_final_list narrows the TWAIN sources to brands whose USB device is
  * attached.
  */
 using QUANONEX.Scanner.Common;
@@ -96,7 +96,7 @@ namespace QUANONEX.Scanner.Biz
         public static void Add(Device_Scanner scanner)
         {
             // The source goes only into the TWAIN list. It is not offered until
-            // refresh_scanner_list publishes it, unless both names already point to the same list.
+            // refresh_scanner_list publishes it.
             tw_scanner_list.Add(scanner);
         }
 
@@ -216,7 +216,8 @@ namespace QUANONEX.Scanner.Biz
             if (!is_refresh)
             {
                 //覆盖 存在的list
-                scanner_list = new_list;
+                // A copy, so the next load into tw_scanner_list is compared against this one.
+                scanner_list = new List<Device_Scanner>(new_list);
 
                 // Resets the current and active flags on every source whose index is not -1, so a
                 // source must be picked again with set_current.
