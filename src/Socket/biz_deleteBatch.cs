@@ -41,8 +41,9 @@ namespace QUANONEX.Scanner.Biz.Socket
                             Directory.CreateDirectory(new_path);
                         }
                         // An existing file of the same name in the delete folder is overwritten,
-                        // because File.Move fails when the target exists.
-                        if (File.Exists(new_name))
+                        // because File.Move fails when the target exists; it is kept when the
+                        // record's own file is gone, as after an earlier run moved it there.
+                        if (File.Exists(new_name) && File.Exists(record.fi_full_name))
                         {
                             File.Delete(new_name);
                         }

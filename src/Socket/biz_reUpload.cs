@@ -19,6 +19,7 @@ namespace QUANONEX.Scanner.Biz.Socket
 
         public static void Work(IntPtr connId, cmd_reUpload data)
         {
+            bool refused = false;
             try
             {
                 if (config_environment.scan_state == true || http_manager.check_is_queue_empty() == false)
@@ -29,6 +30,7 @@ namespace QUANONEX.Scanner.Biz.Socket
                     response.code = 500;
                     response.msg = "扫描正在进行中或有尚未完成的上传";
                     QUANONEX.Scanner.Socket.SocketServerManager.Send_Single(connId, response.ToJson());
+                    refused = true;
                     return;
                 }
 
@@ -77,7 +79,11 @@ namespace QUANONEX.Scanner.Biz.Socket
             }
             finally
             {
-                config_environment.scan_state = false;
+                // A refused request leaves the flag of the scan that is running.
+                if (!refused)
+                {
+                    config_environment.scan_state = false;
+                }
             }
         }
     }

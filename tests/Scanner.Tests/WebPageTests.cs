@@ -171,6 +171,8 @@ namespace QUANONEX.Scanner.Tests
                 config_environment.scan_state = true;
                 page.send(new { action = "reUpload", subjectCode = "S1", batchNumber = batch, uploadUrl = ProgramFixture.upload_url, token = "t", jsonParam = "{}" });
                 Assert.Equal(500, (int)page.wait("reUploadError")["code"]);
+                // the refusal leaves the running scan's flag
+                Assert.True(config_environment.scan_state);
                 config_environment.scan_state = false;
 
                 page.send(new { action = "reUpload", subjectCode = "S1", batchNumber = batch, uploadUrl = ProgramFixture.upload_url, token = "t", jsonParam = "{}" });
@@ -185,12 +187,16 @@ namespace QUANONEX.Scanner.Tests
         {
             using (web_page page = new web_page())
             {
-                string batch = scan_refused(page, 2);
+                string batch = scan_refused(page, 3);
                 var rows = new biz_db().get_by_subjectCode_batchNumber("S1", batch);
+                // an earlier run moved the first page before it failed
+                string moved = rows[0].fi_full_name.Replace("ready", "delete");
+                Directory.CreateDirectory(Path.GetDirectoryName(moved));
+                File.Move(rows[0].fi_full_name, moved);
                 page.send(new { action = "deleteBatch", subjectCode = "S1", batchNumber = batch });
                 JObject reply = page.wait("deleteBatch");
                 Assert.Equal(2, (int)reply["picture_moved_number"]);
-                Assert.Equal(2, (int)reply["database_delete_number"]);
+                Assert.Equal(3, (int)reply["database_delete_number"]);
                 Assert.Empty(new biz_db().get_by_subjectCode_batchNumber("S1", batch));
                 Assert.All(rows, x => Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(x.fi_full_name).Replace("ready", "delete"), x.fi_name))));
             }
