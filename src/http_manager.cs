@@ -38,6 +38,11 @@ namespace QUANONEX.Scanner.Biz
         /// </summary>
         private static ConcurrentQueue<upf> queue = new ConcurrentQueue<upf>();
         private static readonly object lockObj = new object();
+        /// <summary>
+        /// Items taken off the queue whose upload has not ended yet; the finish notice waits for
+        /// them as well as for the queue.
+        /// </summary>
+        private static int in_flight = 0;
 
         /// <summary>
         /// Set by the host: on_net_broken fires when the server name cannot be resolved,
@@ -91,6 +96,7 @@ namespace QUANONEX.Scanner.Biz
                         queue.TryDequeue(out eq);
                         if (eq != null)
                         {
+                            Interlocked.Increment(ref in_flight);
 
                             //在限定时间内尝试上传，超时自动结束
                             Stopwatch sw = new Stopwatch();
@@ -115,6 +121,7 @@ namespace QUANONEX.Scanner.Biz
                                     if (sw.ElapsedMilliseconds > 10 * 1000)
                                     {
                                         //超时
+                                        eq.result = eq.result ?? new ResponseEntity<response_http_uploadImg2>();
                                         eq.result.Status = 0;
                                         eq.result.Message = "保存图片超时";
                                         sw.Stop();
@@ -128,6 +135,7 @@ namespace QUANONEX.Scanner.Biz
                                 }
 
                             }
+                            Interlocked.Decrement(ref in_flight);
 
                         }
                     }
@@ -312,10 +320,10 @@ namespace QUANONEX.Scanner.Biz
                 if (config_environment.scan_type2 == ScanType.Formal)
                 {
                     //队列空
-                    while (!queue.IsEmpty)
+                    while (!queue.IsEmpty || in_flight > 0)
                     {
-                        // Polls every 100 ms until the queue has no waiting items, then reads all
-                        // counts from the database.
+                        // Polls every 100 ms until no item is waiting or being uploaded, then
+                        // reads all counts from the database.
                         Thread.Sleep(100);
                     }
 
@@ -380,11 +388,11 @@ namespace QUANONEX.Scanner.Biz
 
             if (eq.result.Status == 1 || eq.result.Status == -1 || eq.result.Status==200)
             {
-                rs_single.uploadState = 0;
+                rs_single.uploadState = 1;
             }
             else
             {
-                rs_single.uploadState = 1;
+                rs_single.uploadState = 0;
             }
 
             on_http_notify2.Invoke(JsonConvert.SerializeObject(rs_single));
@@ -576,9 +584,11 @@ namespace QUANONEX.Scanner.Biz
             param_list.Add("jsonParam", config_environment.web_parameter.jsonParam);
 
             //asynch
+            Interlocked.Increment(ref in_flight);
             ThreadPool_manager.EnqueueTask(() =>
             {
                 upload_thread(eq, param_list, file_list);
+                Interlocked.Decrement(ref in_flight);
             });
 
             //将任务交给线程池，直接返回成功，发送任务由线程池完成

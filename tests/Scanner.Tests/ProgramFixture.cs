@@ -15,9 +15,11 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using WebSocketSharp;
 using Xunit;
@@ -124,6 +126,32 @@ namespace QUANONEX.Scanner.Tests
         {
             page.send(new { action = "startScan", batchNumber = batch, subjectCode = "S1", uploadUrl, token, paperSchema, useDriveUI, examId });
             return page.wait("startScan");
+        }
+
+        /// <summary>
+        /// A web server of the test's own: it answers every request with the status and body given,
+        /// after the delay given.
+        /// </summary>
+        public static HttpListener web_server(int port, int status, string body, int delay_ms = 0)
+        {
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            Task.Run(() =>
+            {
+                while (server.IsListening)
+                {
+                    HttpListenerContext context = server.GetContext();
+                    context.Request.InputStream.CopyTo(Stream.Null);
+                    Thread.Sleep(delay_ms);
+                    byte[] bytes = Encoding.UTF8.GetBytes(body);
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = body.StartsWith("<") ? "text/html" : "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            });
+            return server;
         }
 
         public static string new_batch()

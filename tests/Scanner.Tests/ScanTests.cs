@@ -54,6 +54,20 @@ namespace QUANONEX.Scanner.Tests
         }
 
         [Fact]
+        public void upload_finish_counts_the_sheets_still_being_sent_when_the_scan_ends()
+        {
+            program.load_feeder(2);
+            using (HttpListener slow = ProgramFixture.web_server(18092, 200, "{\"code\":200,\"msg\":\"ok\",\"data\":[]}", 1500))
+            using (web_page page = new web_page())
+            {
+                Assert.Equal(200, (int)program.start_scan(page, ProgramFixture.new_batch(), 1, uploadUrl: "http://127.0.0.1:18092/upload")["code"]);
+                JObject finish = page.wait("uploadFinish");
+                Assert.Equal(2, (int)finish["uploadNumber"]);
+                Assert.Equal(0, (int)finish["failedNumber"]);
+            }
+        }
+
+        [Fact]
         public void start_scan_refuses_without_data_folder_paper_or_while_scanning()
         {
             using (web_page page = new web_page())

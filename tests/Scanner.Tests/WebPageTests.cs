@@ -5,9 +5,7 @@ using QUANONEX.Scanner.Properties;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace QUANONEX.Scanner.Tests
@@ -120,34 +118,11 @@ namespace QUANONEX.Scanner.Tests
             }
         }
 
-        /// <summary>
-        /// An upload address whose web server answers every request with 502 and an HTML page.
-        /// </summary>
-        private static HttpListener bad_gateway()
-        {
-            HttpListener gateway = new HttpListener();
-            gateway.Prefixes.Add("http://127.0.0.1:18091/");
-            gateway.Start();
-            Task.Run(() =>
-            {
-                while (gateway.IsListening)
-                {
-                    HttpListenerContext context = gateway.GetContext();
-                    context.Request.InputStream.CopyTo(Stream.Null);
-                    byte[] html = Encoding.UTF8.GetBytes("<html><body><h1>502 Bad Gateway</h1></body></html>");
-                    context.Response.StatusCode = 502;
-                    context.Response.ContentType = "text/html";
-                    context.Response.OutputStream.Write(html, 0, html.Length);
-                    context.Response.Close();
-                }
-            });
-            return gateway;
-        }
-
         [Fact]
         public void failed_counts_give_one_row_per_batch_asked_for_and_count_uploads_refused_with_an_http_error()
         {
-            using (HttpListener gateway = bad_gateway())
+            // an upload address whose web server answers every request with 502 and an HTML page
+            using (HttpListener gateway = ProgramFixture.web_server(18091, 502, "<html><body><h1>502 Bad Gateway</h1></body></html>"))
             using (web_page page = new web_page())
             {
                 string batch = scan_refused(page, 2, "http://127.0.0.1:18091/upload");
@@ -176,7 +151,7 @@ namespace QUANONEX.Scanner.Tests
                 config_environment.scan_state = false;
 
                 page.send(new { action = "reUpload", subjectCode = "S1", batchNumber = batch, uploadUrl = ProgramFixture.upload_url, token = "t", jsonParam = "{}" });
-                Assert.Equal(0, (int)page.wait("finish")["uploadState"]);
+                Assert.Equal(1, (int)page.wait("finish")["uploadState"]);
                 page.wait("reUploadFinish", x => (int)x["number"] == 2 && (int)x["failedNumber"] == 0);
             }
             Assert.Equal(2, new biz_db().get_upload_count_by_batchNumber(batch, "S1").qty_success);
