@@ -25,13 +25,13 @@ namespace QUANONEX.Scanner.Biz {
             foreach (DeviceInfo device in devices) {
                 if (device.Type == WIA.WiaDeviceType.ScannerDeviceType) {
                     // scannerProps and scannerName are overwritten for each scanner, so they end
-                    // up describing the last one enumerated. A property whose Value is null makes
-                    // ToString throw and stops the listing.
+                    // up describing the last one enumerated. A property with no value is listed
+                    // empty.
                     scannerProps = device.Properties;
                     foreach(WIA.Property prop in scannerProps) {
-                        System.Console.WriteLine(prop.Name + " > " + prop.Value.ToString());
+                        System.Console.WriteLine(prop.Name + " > " + prop.Value);
                         if(prop.Name == "Name") {
-                            scannerName = prop.Value.ToString();
+                            scannerName = Convert.ToString(prop.Value);
                         }
                     }
                     Device_Scanner scanner = new Device_Scanner(device);

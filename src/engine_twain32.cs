@@ -155,7 +155,7 @@ namespace QUANONEX.Scanner.Biz
                         // the scanner as in use while the dialog is open.
                         config_environment.scan_state = true;
                         config_environment.scan_state_socket = true;
-                        universe.engine.CloseDataSource();
+                        universe.frm_handler.Invoke(new Action(() => universe.engine.CloseDataSource()));
                         biz.scan(scanner.dsIndex);
                     }
                     catch (Exception ex)
@@ -366,7 +366,7 @@ namespace QUANONEX.Scanner.Biz
 
         /// <summary>
         /// FeederLoaded can come back as an Enumeration or as a plain bool; both forms are read.
-        /// Any exception, or any other form, counts as no paper.
+        /// Any other form counts as no paper; an exception goes on to check_status_scan.
         /// </summary>
         private bool check_paper_method()
         {
@@ -390,7 +390,7 @@ namespace QUANONEX.Scanner.Biz
             }
             catch (Exception)
             {
-
+                throw;
             }
             return res;
         }
@@ -410,11 +410,15 @@ namespace QUANONEX.Scanner.Biz
                 // about 3 seconds later, so heartbeats keep reporting 201 during that time.
                 if ((!config_environment.scan_state) && (config_environment.scan_state_socket) && (first_state))
                 {
+                    // One delayed task per ended scan; it leaves the flag of a scan started since.
+                    first_state = false;
                     Task.Run(() =>
                     {
                         Thread.Sleep(3000);
-                        config_environment.scan_state_socket = false;
-                        first_state = false;
+                        if (!config_environment.scan_state)
+                        {
+                            config_environment.scan_state_socket = false;
+                        }
                     });
                 }
                 if (config_environment.scan_state_socket)

@@ -277,7 +277,8 @@ namespace QUANONEX.Scanner.Biz
                     // jpeg.
                     fileName = fileName.Replace(".jpeg", ".bmp");
                 }
-                temp_count ++;
+                // Saves run on concurrent tasks, so the count is taken atomically.
+                int saved_count = System.Threading.Interlocked.Increment(ref temp_count);
 
                 // Test scans stop before any database or upload work and only open the data
                 // folder.
@@ -294,7 +295,7 @@ namespace QUANONEX.Scanner.Biz
                     // In two-sided test mode, only odd counts (the first page of each pair) open
                     // the folder. Even counts end with no further work, because the formal and
                     // template branches sit in the else.
-                    if (temp_count % 2 == 1)
+                    if (saved_count % 2 == 1)
                     {
                         log_response.Status = 11;
                         log_response.Message = "test scan 2";

@@ -1,3 +1,4 @@
+using QUANONEX.Scanner.Common;
 using Newtonsoft.Json;
 using System;
 using System.Text;
@@ -89,8 +90,10 @@ namespace QUANONEX.Scanner.Biz.Socket
                     biz_error.Work(connId, "无法解析：" + cmd_json);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.WriteLog(ex);
+                biz_error.Work(connId, ex.Message);
             }
         }
     }
