@@ -50,7 +50,7 @@ namespace QUANONEX.Scanner.Biz
         bRemoveBorder = 32805,
     }
 
-    public delegate Task<ResponseEntity> del_change_sanner(Device_Scanner scanner);
+    public delegate Task<ResponseEntity> del_change_scanner(Device_Scanner scanner);
 
     public delegate void del_http_notify(upf result);
 

@@ -133,7 +133,7 @@ namespace QUANONEX.Scanner.Biz {
         /// window.
         /// </summary>
         public static void check() {
-            check_cannon();
+            check_canon();
             check_panasonic();
         }
 
@@ -142,18 +142,18 @@ namespace QUANONEX.Scanner.Biz {
         /// </summary>
         public static void check_all() {
 
-            check_cannon_all();
+            check_canon_all();
             check_panasonic();
         }
 
-        private static void check_cannon() {
+        private static void check_canon() {
             //扫描仪错误  SCANNER Excute jam clear document from Separation page or Combined page.Load document.
             IntPtr mainHandle = FindWindow(null, "扫描仪错误");
 
             // FindWindow needs the whole title to match exactly and returns only one window, so a
             // second dialog with the same title waits for the next call.
             if (mainHandle != IntPtr.Zero) {
-                String message = check_cannon_text(mainHandle);
+                String message = check_canon_text(mainHandle);
                 // When no visible Static control is found, the message is empty and does not
                 // contain the jam text, so the dialog is closed.
                 if (!message.Contains("卡纸")) {
@@ -166,7 +166,7 @@ namespace QUANONEX.Scanner.Biz {
         /// result, so the method returns the text of the last visible Static control in enumeration
         /// order, or an empty string if there is none.
         /// </summary>
-        private static String check_cannon_text(IntPtr mainHandle) {
+        private static String check_canon_text(IntPtr mainHandle) {
             String result = "";
             if (mainHandle != IntPtr.Zero) {
                 EnumChildWindows(mainHandle, new CallBack(
@@ -201,7 +201,7 @@ namespace QUANONEX.Scanner.Biz {
             }
         }
 
-        private static void check_cannon_all() {
+        private static void check_canon_all() {
             //扫描仪错误  SCANNER Excute jam clear document from Separation page or Combined page.Load document.
             IntPtr errorHandle = FindWindow(null, "扫描仪错误");
 

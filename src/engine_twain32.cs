@@ -28,11 +28,11 @@ namespace QUANONEX.Scanner.Biz
         /// Must run before Engine is read, because Engine returns whatever instance was constructed
         /// last.
         /// </summary>
-        public engine_twain32(Form _main, ApplicationSettingsBase config, del_change_sanner _method)
+        public engine_twain32(Form _main, ApplicationSettingsBase config, del_change_scanner _method)
         {
             universe = new biz_thread();
             universe.start();
-            Socket.biz_changeScan.change_scanner = new Socket.del_change_sanner(_method);
+            Socket.biz_changeScan.change_scanner = new Socket.del_change_scanner(_method);
             config_manager.Init(config);
             current_object = this;
             main_window = _main;
@@ -75,12 +75,12 @@ namespace QUANONEX.Scanner.Biz
                         {
                             if (universe.engine.GetIsSourceTwain2Compatible(index))
                             {
-                                Device_Scanner deivce_scanner = new Device_Scanner(universe.engine.GetSourceProductName(index))
+                                Device_Scanner device_scanner = new Device_Scanner(universe.engine.GetSourceProductName(index))
                                 {
                                     dsIndex = index
                                 };
-                                biz_property_engine_to_scanner.Set(universe.engine, deivce_scanner);
-                                transList.Add(deivce_scanner);
+                                biz_property_engine_to_scanner.Set(universe.engine, device_scanner);
+                                transList.Add(device_scanner);
                             }
                         }
                         // The order of these calls fixes the order of scanner_manager: a device

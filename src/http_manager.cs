@@ -244,7 +244,7 @@ namespace QUANONEX.Scanner.Biz
                 }
                 if (eq.upload_type == upload_type_enum.normal)
                 {
-                    notify_nomral(eq);
+                    notify_normal(eq);
                 }
                 else
                 {
@@ -292,7 +292,7 @@ namespace QUANONEX.Scanner.Biz
         /// <summary>
         /// 根据考试批次，获得该批次的已上传数量
         /// </summary>
-        private static void notify_nomral(upf eq)
+        private static void notify_normal(upf eq)
         {
             var db_result = eq.entity;
 

@@ -12,7 +12,7 @@ namespace QUANONEX.Scanner.Biz.Socket
         /// <summary>
         /// 设置当前扫描仪
         /// </summary>
-        public static del_change_sanner change_scanner;
+        public static del_change_scanner change_scanner;
 
         public static async void Work(IntPtr connId, cmd_changeScan data)
         {

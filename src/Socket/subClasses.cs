@@ -104,5 +104,5 @@ namespace QUANONEX.Scanner.Biz.Socket
     /// <summary>
     /// 更改扫描仪信息
     /// </summary>
-    public delegate Task<ResponseEntity> del_change_sanner(Device_Scanner scanner);
+    public delegate Task<ResponseEntity> del_change_scanner(Device_Scanner scanner);
 }

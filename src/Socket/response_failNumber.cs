@@ -3,9 +3,9 @@ namespace QUANONEX.Scanner.Biz.Socket
     /// <summary>
     /// Carries the number of failed pages in one batch under the action "failNumber".
     /// </summary>
-    public class response_fainNumber : response_base
+    public class response_failNumber : response_base
     {
-        public response_fainNumber()
+        public response_failNumber()
         {
             action = "failNumber";
         }
