@@ -78,22 +78,22 @@ namespace QUANONEX.Scanner.Biz
         /// </summary>
         public List<tb_file_info> get_by_sn(long? SN)
         {
-            List<tb_file_info> qty;
+            List<tb_file_info> list;
             using (var db = SqlSugarHelper.GetClient())
             {
-                qty = db.Queryable<tb_file_info>().Where(x => x.fi_SN == SN).ToList();
+                list = db.Queryable<tb_file_info>().Where(x => x.fi_SN == SN).ToList();
             }
-            return qty;
+            return list;
         }
 
         public List<tb_file_info> get_by_subjectCode_batchNumber(string subjectCode, string batchNumber)
         {
-            List<tb_file_info> qty;
+            List<tb_file_info> list;
             using (var db = SqlSugarHelper.GetClient())
             {
-                qty = db.Queryable<tb_file_info>().Where(x => x.fi_batchSeq == batchNumber && x.fi_subjectCode == subjectCode).ToList();
+                list = db.Queryable<tb_file_info>().Where(x => x.fi_batchSeq == batchNumber && x.fi_subjectCode == subjectCode).ToList();
             }
-            return qty;
+            return list;
         }
 
         public void deleteBatch(string subjectCode, string batchNumber)
@@ -202,26 +202,26 @@ namespace QUANONEX.Scanner.Biz
         /// <returns></returns>
         public List<tb_file_info> get_not_upload_list(string batchNumber, string subjectCode)
         {
-            List<tb_file_info> entity;
+            List<tb_file_info> list;
             using (var db = SqlSugarHelper.GetClient())
             {
                 // Unlike the counts, this list includes back sides, so a pending two-sided sheet
                 // appears twice.
-                entity = db.Queryable<tb_file_info>().Where(x => x.fi_batchSeq == batchNumber && x.fi_subjectCode == subjectCode && x.fi_upload_flag != 1).ToList();
+                list = db.Queryable<tb_file_info>().Where(x => x.fi_batchSeq == batchNumber && x.fi_subjectCode == subjectCode && x.fi_upload_flag != 1).ToList();
             }
-            return entity;
+            return list;
         }
 
         public List<tb_file_info> get_not_upload_list2(string[] batchList, string subjectCode)
         {
-            List<tb_file_info> entity;
+            List<tb_file_info> list;
             using (var db = SqlSugarHelper.GetClient())
             {
                 // Contains over the array becomes an IN filter, so pending rows of several batches
                 // come back in one query.
-                entity = db.Queryable<tb_file_info>().Where(x => batchList.Contains(x.fi_batchSeq) && x.fi_subjectCode == subjectCode && x.fi_upload_flag != 1).ToList();
+                list = db.Queryable<tb_file_info>().Where(x => batchList.Contains(x.fi_batchSeq) && x.fi_subjectCode == subjectCode && x.fi_upload_flag != 1).ToList();
             }
-            return entity;
+            return list;
         }
 
         public int get_not_upload_status(string id_list)
@@ -257,14 +257,14 @@ namespace QUANONEX.Scanner.Biz
 
         public List<tb_file_info> test()
         {
-            List<tb_file_info> qty;
+            List<tb_file_info> list;
             using (var db = SqlSugarHelper.GetClient())
             {
                 // Returns the first page of ten rows, unfiltered and in whatever order the
                 // database supplies.
-                qty = db.Queryable<tb_file_info>().ToPageList(1, 10);
+                list = db.Queryable<tb_file_info>().ToPageList(1, 10);
             }
-            return qty;
+            return list;
         }
     }
 }

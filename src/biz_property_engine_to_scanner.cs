@@ -47,19 +47,18 @@ namespace QUANONEX.Scanner.Biz  {
                     // 300. Pairs without exactly one '=' are skipped, and so are unknown keys. A
                     // non-numeric value throws into the catch below, and any pairs before it have
                     // already been applied.
-                    string[] arr = propString.Split(';');
-                    foreach (var item in arr) {
-                        string[] ss = item.Split('=');
-                        if (ss.Length == 2) {
-                            if (ss[0].Equals("ld")) {
-                                int ld = int.Parse(ss[1]);
-                                scanner.ld = ld;
+                    string[] pairs = propString.Split(';');
+                    foreach (var item in pairs) {
+                        string[] pair = item.Split('=');
+                        if (pair.Length == 2) {
+                            if (pair[0].Equals("ld")) {
+                                scanner.ld = int.Parse(pair[1]);
                             }
-                            if (ss[0].Equals("dbd")) {
-                                scanner.dbd = int.Parse(ss[1]);
+                            if (pair[0].Equals("dbd")) {
+                                scanner.dbd = int.Parse(pair[1]);
                             }
-                            if (ss[0].Equals("dpi")) {
-                                scanner.resolution = int.Parse(ss[1]);
+                            if (pair[0].Equals("dpi")) {
+                                scanner.resolution = int.Parse(pair[1]);
                             }
                         }
                     }

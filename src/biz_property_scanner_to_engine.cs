@@ -154,13 +154,13 @@ namespace QUANONEX.Scanner.Biz  {
         /// set_gray just chose. Errors go to the console, not the log.
         /// </summary>
         private static void set_bitDepth(Twain32 engine) {
-            bool supportedSizes = false;
+            bool one_bit_supported = false;
             try {
                 var enums = engine.Capabilities.BitDepth.Get();
                 for (int i = 0; i < enums.Count; i++) {
-                    if (enums[i].ToString().Equals("1")) supportedSizes = true;
+                    if (enums[i].ToString().Equals("1")) one_bit_supported = true;
                 }
-                if (supportedSizes) {
+                if (one_bit_supported) {
                     engine.Capabilities.BitDepth.Set(1);
                 }
             } catch (Exception ex) {
@@ -192,14 +192,14 @@ namespace QUANONEX.Scanner.Biz  {
                 // The cast throws when the source returns anything other than an enumeration; that
                 // lands in the catch and leaves the capability unset.
                 var enums = (Twain32.Enumeration)engine.GetCap(RemoveBorderCap);
-                bool supportedSizes = false;
+                bool remove_border_supported = false;
                 for (int i = 0; i < enums.Count; i++) {
                     if (enums[i].ToString().Equals("1")) {
-                        supportedSizes = true;
+                        remove_border_supported = true;
                         break;
                     }
                 }
-                if (supportedSizes) {
+                if (remove_border_supported) {
                     engine.SetCap(RemoveBorderCap, 1);
                 }
             } catch (Exception ex) {

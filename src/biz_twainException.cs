@@ -15,53 +15,53 @@ namespace QUANONEX.Scanner.Biz
     {
         public static string get_TwainException_msg(TwainException te)
         {
-            string ee = "";
+            string msg = "";
             // Each message ends with the code name, so the user text still shows which condition
             // was hit; for example, PaperJam gives a paper-jam message tagged [PaperJam].
             if (te.ConditionCode.Equals(TwCC.Bummer))
             {
-                ee = "扫描仪出现未知错误[Bummer]";
+                msg = "扫描仪出现未知错误[Bummer]";
             }
             else if (te.ConditionCode.Equals(TwCC.LowMemory))
             {
-                ee = "扫描仪内存不足[LowMemory]";
+                msg = "扫描仪内存不足[LowMemory]";
             }
             else if (te.ConditionCode.Equals(TwCC.NoDS))
             {
-                ee = "扫描仪不在线，未找到设备[NoDS]";
+                msg = "扫描仪不在线，未找到设备[NoDS]";
             }
             else if (te.ConditionCode.Equals(TwCC.MaxConnections))
             {
-                ee = "扫描仪连接满了，请关闭其他扫描应用[MaxConnections]";
+                msg = "扫描仪连接满了，请关闭其他扫描应用[MaxConnections]";
             }
             else if (te.ConditionCode.Equals(TwCC.OperationError))
             {
-                ee = "无纸，卡纸或扫描仪操作错误[OperationError]";
+                msg = "无纸，卡纸或扫描仪操作错误[OperationError]";
             }
             else if (te.ConditionCode.Equals(TwCC.BadCap))
             {
-                ee = "扫描仪属性不支持[BadCap]";
+                msg = "扫描仪属性不支持[BadCap]";
             }
             else if (te.ConditionCode.Equals(TwCC.BadProtocol))
             {
-                ee = "驱动错误[BadProtocol]";
+                msg = "驱动错误[BadProtocol]";
             }
             else if (te.ConditionCode.Equals(TwCC.SeqError))
             {
-                ee = "驱动错误[SeqError]";
+                msg = "驱动错误[SeqError]";
             }
             else if (te.ConditionCode.Equals(TwCC.PaperJam))
             {
-                ee = "扫描仪卡纸[PaperJam]";
+                msg = "扫描仪卡纸[PaperJam]";
             }
             else
             {
                 // Codes not listed here fall back to the exception's own message, so the caller
                 // always gets some text.
-                ee = te.Message;
+                msg = te.Message;
             }
 
-            return ee;
+            return msg;
         }
     }
 }

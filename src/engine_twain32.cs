@@ -283,15 +283,15 @@ namespace QUANONEX.Scanner.Biz
                     entity.Message = "请选择扫描设备";
                 }
             }
-            catch (Exception r)
+            catch (Exception ex)
             {
                 scanner_manager.set_current(-1);
 
                 // This driver error text is expected when opening fails and is not logged; the
                 // caller still gets status 0.
-                if (!r.Message.Contains("DS or DSM reported error, application shouldn't"))
+                if (!ex.Message.Contains("DS or DSM reported error, application shouldn't"))
                 {
-                    LogManager.WriteLog(r);
+                    LogManager.WriteLog(ex);
                 }
                 entity.Status = 0;
                 entity.Message = "扫描设备连接失败";
@@ -323,18 +323,18 @@ namespace QUANONEX.Scanner.Biz
                             entity.Message = "ok";
                         }
                     }
-                    catch (Exception r)
+                    catch (Exception ex)
                     {
                         scanner_manager.set_current(-1);
-                        if (r.Message.Contains("DG") || r.Message.Contains("正在中止线程"))
+                        if (ex.Message.Contains("DG") || ex.Message.Contains("正在中止线程"))
                         {
                             entity.Status = -1;
                         }
                         else
                         {
-                            if (!r.Message.Contains("DS or DSM reported error, application shouldn't"))
+                            if (!ex.Message.Contains("DS or DSM reported error, application shouldn't"))
                             {
-                                LogManager.WriteLog(r);
+                                LogManager.WriteLog(ex);
                             }
                             entity.Status = 0;
                             entity.Message = "扫描设备连接失败";
@@ -342,19 +342,19 @@ namespace QUANONEX.Scanner.Biz
                     }
                 }));
             }
-            catch (Exception r)
+            catch (Exception ex)
             {
                 scanner_manager.set_current(-1);
 
-                if (r.Message.Contains("DG") || r.Message.Contains("正在中止线程"))
+                if (ex.Message.Contains("DG") || ex.Message.Contains("正在中止线程"))
                 {
                     entity.Status = -1;
                 }
                 else
                 {
-                    if (!r.Message.Contains("DS or DSM reported error, application shouldn't"))
+                    if (!ex.Message.Contains("DS or DSM reported error, application shouldn't"))
                     {
-                        LogManager.WriteLog(r);
+                        LogManager.WriteLog(ex);
                     }
                     entity.Status = 0;
                     entity.Message = "扫描设备连接失败";
@@ -373,17 +373,17 @@ namespace QUANONEX.Scanner.Biz
             bool res = false;
             try
             {
-                object aa = universe.engine.GetCap(TwCap.FeederLoaded);
-                Twain32.Enumeration v_aa = aa as Twain32.Enumeration;
-                bool? v_bb = aa as bool?;
-                if (v_aa != null)
+                object feeder_loaded = universe.engine.GetCap(TwCap.FeederLoaded);
+                Twain32.Enumeration feeder_enumeration = feeder_loaded as Twain32.Enumeration;
+                bool? feeder_flag = feeder_loaded as bool?;
+                if (feeder_enumeration != null)
                 {
-                    if ((bool)v_aa[v_aa.CurrentIndex])
+                    if ((bool)feeder_enumeration[feeder_enumeration.CurrentIndex])
                     {
                         res = true;
                     }
                 }
-                else if (v_bb == true)
+                else if (feeder_flag == true)
                 {
                     res = true;
                 }
@@ -477,11 +477,11 @@ namespace QUANONEX.Scanner.Biz
                         entity.Message = "扫描仪就绪";
                     }
                 }
-                catch (Exception r)
+                catch (Exception ex)
                 {
                     // A source that is not open is matched by its message text and reported as
                     // 501; any other error passes its message on as 509.
-                    if (r.Message.Contains("Источник данных не открыт"))
+                    if (ex.Message.Contains("Источник данных не открыт"))
                     {
                         entity.Status = 501;
                         entity.Message = "扫描仪未连接";
@@ -489,7 +489,7 @@ namespace QUANONEX.Scanner.Biz
                     else
                     {
                         entity.Status = 509;
-                        entity.Message = r.Message;
+                        entity.Message = ex.Message;
                     }
                 }
             }
@@ -523,9 +523,9 @@ namespace QUANONEX.Scanner.Biz
                         entity.Message = "扫描仪就绪";
                     }
                 }
-                catch (Exception r)
+                catch (Exception ex)
                 {
-                    if (r.Message.Contains("Источник данных не открыт"))
+                    if (ex.Message.Contains("Источник данных не открыт"))
                     {
                         entity.Status = 501;
                         entity.Message = "扫描仪未连接";
@@ -533,7 +533,7 @@ namespace QUANONEX.Scanner.Biz
                     else
                     {
                         entity.Status = 509;
-                        entity.Message = r.Message;
+                        entity.Message = ex.Message;
                     }
                 }
             }

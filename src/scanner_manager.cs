@@ -235,10 +235,10 @@ namespace QUANONEX.Scanner.Biz
             // triggers a reload.
             if (!config_environment.scan_state)
             {
-                int _new_list = new_list.Count(x => x.ToUpper().Contains("KV-") || x.ToUpper().Contains("PANASONIC"));
-                int _scanner_list = scanner_list.Count(x => x.deviceName.ToUpper().Contains("KV-") || x.deviceName.ToUpper().Contains("PANASONIC"));
+                int usb_count = new_list.Count(x => x.ToUpper().Contains("KV-") || x.ToUpper().Contains("PANASONIC"));
+                int published_count = scanner_list.Count(x => x.deviceName.ToUpper().Contains("KV-") || x.deviceName.ToUpper().Contains("PANASONIC"));
 
-                if (_new_list != _scanner_list && _new_list > 0)
+                if (usb_count != published_count && usb_count > 0)
                 {
                     engine_twain32.Engine.load_tw_scanner_list();
                 }

@@ -59,11 +59,11 @@ namespace QUANONEX.Scanner.Biz.Socket
                     result.Message = "扫描仪正在使用中";
                 }
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
-                LogManager.WriteLog(ee);
+                LogManager.WriteLog(ex);
                 result.Status = 509;
-                result.Message = ee.Message;
+                result.Message = ex.Message;
             }
             return result;
         }

@@ -15,14 +15,14 @@ namespace QUANONEX.Scanner.Biz.Socket
                 List<Database.tb_file_info> list = new biz_db().get_not_upload_list(data.batchNumber, data.subjectCode);
                 foreach (Database.tb_file_info item in list)
                 {
-                    response_loadImage_data pp = new response_loadImage_data();
-                    pp.fileIndex = item.fi_id;
-                    pp.fileName = item.fi_name;
-                    pp.fileFullName = item.fi_full_name;
+                    response_loadImage_data row = new response_loadImage_data();
+                    row.fileIndex = item.fi_id;
+                    row.fileName = item.fi_name;
+                    row.fileFullName = item.fi_full_name;
 
                     //处理成url
-                    pp.fileUrl = self_http_manager.get_url(pp.fileFullName);
-                    response.data.Add(pp);
+                    row.fileUrl = self_http_manager.get_url(row.fileFullName);
+                    response.data.Add(row);
                 }
 
             }

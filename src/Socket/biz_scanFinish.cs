@@ -6,16 +6,16 @@ namespace QUANONEX.Scanner.Biz.Socket
     {
         public static void Work(Database.tb_file_info entity, ResponseEntity<response_http_uploadImg2> http_result)
         {
-            cmd_scanFinish entity2 = new cmd_scanFinish();
+            cmd_scanFinish cmd = new cmd_scanFinish();
             try
             {
                 if (entity != null)
                 {
-                    entity2 = get_cmd(entity, http_result);
+                    cmd = get_cmd(entity, http_result);
                 }
                 else
                 {
-                    entity2 = get_cmd(http_result);
+                    cmd = get_cmd(http_result);
                 }
                 
             }
@@ -25,9 +25,9 @@ namespace QUANONEX.Scanner.Biz.Socket
             }
 
             //发送扫描完成
-            if (entity2 != null)
+            if (cmd != null)
             {
-                QUANONEX.Scanner.Socket.SocketServerManager.Send_Single(config_environment.current_invoker, entity2.ToJson());
+                QUANONEX.Scanner.Socket.SocketServerManager.Send_Single(config_environment.current_invoker, cmd.ToJson());
             }
         }
 

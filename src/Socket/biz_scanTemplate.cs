@@ -84,11 +84,11 @@ namespace QUANONEX.Scanner.Biz.Socket
                     result.Status = 501;//操作中断
                 }
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
-                LogManager.WriteLog(ee);
+                LogManager.WriteLog(ex);
                 result.Status = 509;
-                result.Message = ee.Message;
+                result.Message = ex.Message;
             }
             finally
             {

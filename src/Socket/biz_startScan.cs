@@ -106,11 +106,11 @@ namespace QUANONEX.Scanner.Biz.Socket
                     result.Status = 501;//操作中断
                 }
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
-                LogManager.WriteLog(ee);
+                LogManager.WriteLog(ex);
                 result.Status = 509;
-                result.Message = ee.Message;
+                result.Message = ex.Message;
             }
             finally
             {
@@ -140,12 +140,12 @@ namespace QUANONEX.Scanner.Biz.Socket
                 response.subjectCode = config_environment.web_parameter.subjectCode;
                 on_http_notify2(JsonConvert.SerializeObject(response));
 
-                string ff = @"D:\test2\1\{0}.jpg";
+                string source_format = @"D:\test2\1\{0}.jpg";
                 for (int i = 1; i <= 5; i++)
                 {
                     file_info fileInfo = file_manager.get_file_info2();
                     string file = fileInfo.file_full_name.Replace(".bmp", ".jpg");
-                    string source = string.Format(ff, i.ToString());
+                    string source = string.Format(source_format, i.ToString());
                     System.IO.File.Copy(source, file);
                     fileInfo.file_full_name = file;
                     fileInfo.file_name = fileInfo.file_name.Replace(".bmp", ".jpg");
@@ -157,11 +157,11 @@ namespace QUANONEX.Scanner.Biz.Socket
                 result.Status = 1;
                 result.Message = "okk";
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
-                LogManager.WriteLog(ee);
+                LogManager.WriteLog(ex);
                 result.Status = 509;
-                result.Message = ee.Message;
+                result.Message = ex.Message;
             }
             finally
             {
