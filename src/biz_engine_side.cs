@@ -109,9 +109,8 @@ namespace QUANONEX.Scanner.Biz {
                     ShowWindow(hWnd, biz_engine_side.SW_MINIMIZE);
                     ShowWindow(hWnd, biz_engine_side.SW_SHOWNORMAL);
                 }
-                // 0x0006 is WM_ACTIVATE, and wParam 1 is WA_ACTIVE, so the driver window is told
-                // it has become active.
-                SendMessage(hWnd, 0x0006, 1, 0);
+                // The driver window is told it has become active.
+                SendMessage(hWnd, WM_ACTIVATE, WA_ACTIVE, 0);
                 // Flags 0x0002 and 0x0001 are SWP_NOMOVE and SWP_NOSIZE, so only the z-order
                 // changes: the driver window is placed directly behind the main form.
                 SetWindowPos(hWnd, main_window.Handle, 0, 0, 0, 0, 0x0002 | 0x0001);
@@ -123,9 +122,9 @@ namespace QUANONEX.Scanner.Biz {
 
         public static void active_3rd_form(Form _main) {
             main_window = _main;
-            // The return value is not used; EnumWindows also returns zero when the callback stops
-            // it early.
-            int ret = EnumWindows(new deleWindowsProc(PrintWindow), "KV-");
+            // EnumWindows also returns zero when the callback stops it early, so its result is not
+            // read.
+            EnumWindows(new deleWindowsProc(PrintWindow), "KV-");
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace QUANONEX.Scanner.Biz  {
         /// Capability id in TWAIN's custom range (0x8000 and above), so only sources that define it
         /// respond. set_removeBorder sets it to 1 only when the source lists 1 as an allowed value.
         /// </summary>
-        private const TwCap RemoveBorderCap = (TwCap)0x8025;
+        private const TwCap RemoveBorderCap = (TwCap)TwCapExt.bRemoveBorder;
 
         public static void Set(Twain32 engine, Device_Scanner scanner) {
             set_gray(engine);

@@ -65,7 +65,7 @@ namespace QUANONEX.Scanner.Biz
                     {
                         universe.engine.CloseDataSource();
                         universe.engine.CloseDSM();
-                        var ff = universe.engine.OpenDSM();
+                        universe.engine.OpenDSM();
                         // 获取扫描仪列表
                         scanner_manager.Clear();
                         List<Device_Scanner> transList = new List<Device_Scanner>();
@@ -371,26 +371,19 @@ namespace QUANONEX.Scanner.Biz
         private bool check_paper_method()
         {
             bool res = false;
-            try
+            object feeder_loaded = universe.engine.GetCap(TwCap.FeederLoaded);
+            Twain32.Enumeration feeder_enumeration = feeder_loaded as Twain32.Enumeration;
+            bool? feeder_flag = feeder_loaded as bool?;
+            if (feeder_enumeration != null)
             {
-                object feeder_loaded = universe.engine.GetCap(TwCap.FeederLoaded);
-                Twain32.Enumeration feeder_enumeration = feeder_loaded as Twain32.Enumeration;
-                bool? feeder_flag = feeder_loaded as bool?;
-                if (feeder_enumeration != null)
-                {
-                    if ((bool)feeder_enumeration[feeder_enumeration.CurrentIndex])
-                    {
-                        res = true;
-                    }
-                }
-                else if (feeder_flag == true)
+                if ((bool)feeder_enumeration[feeder_enumeration.CurrentIndex])
                 {
                     res = true;
                 }
             }
-            catch (Exception)
+            else if (feeder_flag == true)
             {
-                throw;
+                res = true;
             }
             return res;
         }

@@ -220,10 +220,6 @@ namespace QUANONEX.Scanner.Biz
                     current_scanner_parameter.current_side = 1;
                 }
             }
-            else
-            {
-
-            }
         }
 
         //保存并且发送      

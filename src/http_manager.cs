@@ -294,8 +294,6 @@ namespace QUANONEX.Scanner.Biz
         /// </summary>
         private static void notify_normal(upf eq)
         {
-            var db_result = eq.entity;
-
             //单张硬件通知
             qty_of_upload qty_of_upload = new biz_db().get_upload_count_by_batchNumber(eq.entity.fi_batchSeq,
                 eq.entity.fi_subjectCode);
@@ -527,7 +525,6 @@ namespace QUANONEX.Scanner.Biz
             string ret = "";
             var list = new biz_db().get_by_sn(sn);
             var fi_schema = list[0].fi_schema;
-            var cc = list.Count;
             if (fi_schema != list.Count)
             {
                 throw new Exception("Paper Schema does not match Paper Count");
@@ -727,7 +724,7 @@ namespace QUANONEX.Scanner.Biz
                 {
                     on_net_broken.Invoke();
                 }
-                else if (ex.Message.Contains("超时") || ex.Message.ToString().Contains("timeout"))
+                else if (ex.Message.Contains("超时") || ex.Message.Contains("timeout"))
                 {
                   
                     result.Status = -2;
@@ -777,8 +774,6 @@ namespace QUANONEX.Scanner.Biz
                     // sent until the second face arrives and its own queue item sends both.
                     if (list.Count < 2)
                     {
-                        var side = entity.fi_side;
-                        string path = entity.fi_full_name;
                         result.Status = -1;
                         result.Message = "第1面，等待第2面再传";
                         var tuple = new Tuple<ResponseEntity<response_http_uploadImg2>, List<string>>(result, res_file_list);

@@ -39,22 +39,19 @@ namespace QUANONEX.Scanner.Biz
 
         public static Device_Scanner get_scanner(string scanner_name)
         {
-            Device_Scanner _scanner = scanner_list.FirstOrDefault(x => x.deviceName == scanner_name);
-            return _scanner;
+            return scanner_list.FirstOrDefault(x => x.deviceName == scanner_name);
         }
 
         public static Device_Scanner get_scanner(int source_index)
         {
-            Device_Scanner _scanner = scanner_list.FirstOrDefault(x => x.dsIndex == source_index);
-            return _scanner;
+            return scanner_list.FirstOrDefault(x => x.dsIndex == source_index);
         }
 
         public static Device_Scanner get_current()
         {
             // Returns the source last picked by set_current, or null when none is flagged, as
             // after a refresh.
-            Device_Scanner _scanner = scanner_list.FirstOrDefault(x => x.openSourceReady == true);
-            return _scanner;
+            return scanner_list.FirstOrDefault(x => x.openSourceReady == true);
         }
 
         public static void set_current(int source_index)
@@ -191,11 +188,6 @@ namespace QUANONEX.Scanner.Biz
                 if (item == null)
                 {
                     compare_list1 = false;
-                    continue;
-                }
-                else
-                {
-                    continue;
                 }
             }
 

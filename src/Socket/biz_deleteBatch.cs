@@ -60,7 +60,6 @@ namespace QUANONEX.Scanner.Biz.Socket
                     {
                         state_all_data = false;
                         LogManager.WriteLog(ex.Message);
-                        response_error er = new response_error(ex.Message);
                         resData.code = 500;
                         resData.msg = ex.Message;
                         // The first failure stops the loop; files moved before it stay moved, and

@@ -90,10 +90,6 @@ namespace QUANONEX.Scanner.Biz.Socket
                 result.Status = 509;
                 result.Message = ex.Message;
             }
-            finally
-            {
-            }
-
             return result;
         }
     }

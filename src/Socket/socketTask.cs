@@ -28,56 +28,46 @@ namespace QUANONEX.Scanner.Biz.Socket
                     switch (cmd.action)
                     {
                         case "getScannerList":
-                            cmd_getScannerList command1 = JsonConvert.DeserializeObject<cmd_getScannerList>(cmd_json);
-                            biz_getScannerList.Work(connId, command1);
+                            biz_getScannerList.Work(connId, JsonConvert.DeserializeObject<cmd_getScannerList>(cmd_json));
                             break;
 
                         case "startScan":
-                            cmd_startScan2 command2 = JsonConvert.DeserializeObject<cmd_startScan2>(cmd_json);
-                            biz_startScan.Work(connId, command2);
+                            biz_startScan.Work(connId, JsonConvert.DeserializeObject<cmd_startScan2>(cmd_json));
                             break;
 
                         case "stopScan":
-                            cmd_stopScan command3 = JsonConvert.DeserializeObject<cmd_stopScan>(cmd_json);
-                            biz_stopScan.Work(connId, command3);
+                            biz_stopScan.Work(connId, JsonConvert.DeserializeObject<cmd_stopScan>(cmd_json));
                             break;
 
                         case "checkHeartBeat":
-                            cmd_checkHeartBeat command4 = JsonConvert.DeserializeObject<cmd_checkHeartBeat>(cmd_json);
-                            biz_checkHeartBeat.Work(connId, command4);
+                            biz_checkHeartBeat.Work(connId, JsonConvert.DeserializeObject<cmd_checkHeartBeat>(cmd_json));
                             break;
 
                         case "pushCompletedScan"://JTWS2_SCAN_PUSHCOMPLETEDSCAN
                             break;
 
                         case "changeScan":
-                            cmd_changeScan command6 = JsonConvert.DeserializeObject<cmd_changeScan>(cmd_json);
-                            biz_changeScan.Work(connId, command6);
+                            biz_changeScan.Work(connId, JsonConvert.DeserializeObject<cmd_changeScan>(cmd_json));
                             break;
 
                         case "loadImage":
-                            cmd_loadImage command7 = JsonConvert.DeserializeObject<cmd_loadImage>(cmd_json);
-                            biz_loadImage.Work(connId, command7);
+                            biz_loadImage.Work(connId, JsonConvert.DeserializeObject<cmd_loadImage>(cmd_json));
                             break;
 
                         case "getFailedImage":
-                            cmd_getFailedImage command8 = JsonConvert.DeserializeObject<cmd_getFailedImage>(cmd_json);
-                            biz_getFailedImage.Work(connId, command8);
+                            biz_getFailedImage.Work(connId, JsonConvert.DeserializeObject<cmd_getFailedImage>(cmd_json));
                             break;
 
                         case "reUpload":
-                            cmd_reUpload command9 = JsonConvert.DeserializeObject<cmd_reUpload>(cmd_json);
-                            biz_reUpload.Work(connId, command9);
+                            biz_reUpload.Work(connId, JsonConvert.DeserializeObject<cmd_reUpload>(cmd_json));
                             break;
 
                         case "scanTemplate":
-                            cmd_scanTemplate command10 = JsonConvert.DeserializeObject<cmd_scanTemplate>(cmd_json);
-                            biz_scanTemplate.Work(connId, command10);
+                            biz_scanTemplate.Work(connId, JsonConvert.DeserializeObject<cmd_scanTemplate>(cmd_json));
                             break;
 
                         case "deleteBatch":
-                            cmd_deleteBatch command11 = JsonConvert.DeserializeObject<cmd_deleteBatch>(cmd_json);
-                            biz_deleteBatch.Work(connId, command11);
+                            biz_deleteBatch.Work(connId, JsonConvert.DeserializeObject<cmd_deleteBatch>(cmd_json));
                             break;
 
                         default:
