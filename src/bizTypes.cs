@@ -52,7 +52,7 @@ namespace QUANONEX.Scanner.Biz
 
     public delegate Task<ResponseEntity> del_change_scanner(Device_Scanner scanner);
 
-    public delegate void del_http_notify(upf result);
+    public delegate void del_http_notify(upload_item result);
 
     public delegate void del_http_notify2(string result);
 

@@ -23,37 +23,37 @@ namespace QUANONEX.Scanner.Biz
         {
             // Builds a new row from the page's file_info. The size is stored as 0, the upload flag
             // starts at 0 and the server URL starts empty until an upload updates them.
-            tb_file_info templet = new tb_file_info();
+            tb_file_info record = new tb_file_info();
 
-            templet.fi_SN = file.SN;
-            templet.fi_schema = file.paperSchema;
-            templet.fi_side = file.current_side;
-            templet.fi_paper_size = file.paperSize;
-            templet.fi_name = file.file_name;
-            templet.fi_full_name = file.file_full_name;
-            templet.fi_ext = file.file_ext;
-            templet.fi_size = 0;   //文件大小无法获取还不如不要了
-            templet.fi_upload_flag = 0;
-            templet.fi_createTime = DateTime.Now; 
-            templet.fi_accountId = file.accountId.ToString();
-            templet.fi_examId = file.examId;
-            templet.fi_examPaperId = file.examPaperId;
-            templet.fi_zipId = file.zipId;
-            templet.fi_batchSeq = file.batchNumber;
-            templet.fi_isTest = file.isTest;
-            templet.fi_token = file.token;
-            templet.fi_server_url = "";
+            record.fi_SN = file.SN;
+            record.fi_schema = file.paperSchema;
+            record.fi_side = file.current_side;
+            record.fi_paper_size = file.paperSize;
+            record.fi_name = file.file_name;
+            record.fi_full_name = file.file_full_name;
+            record.fi_ext = file.file_ext;
+            record.fi_size = 0;   //文件大小无法获取还不如不要了
+            record.fi_upload_flag = 0;
+            record.fi_createTime = DateTime.Now; 
+            record.fi_accountId = file.accountId.ToString();
+            record.fi_examId = file.examId;
+            record.fi_examPaperId = file.examPaperId;
+            record.fi_zipId = file.zipId;
+            record.fi_batchSeq = file.batchNumber;
+            record.fi_isTest = file.isTest;
+            record.fi_token = file.token;
+            record.fi_server_url = "";
 
-            templet.fi_subjectCode = file.subjectCode;
+            record.fi_subjectCode = file.subjectCode;
 
             using (var db = SqlSugarHelper.GetClient())
             {
                 // ExecuteCommandIdentityIntoEntity writes the database-assigned identity back into
-                // templet, so the returned row carries the fi_id that the id-based update methods
+                // record, so the returned row carries the fi_id that the id-based update methods
                 // look rows up by.
-                db.Insertable(templet).ExecuteCommandIdentityIntoEntity();
+                db.Insertable(record).ExecuteCommandIdentityIntoEntity();
             }
-            return templet;
+            return record;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace QUANONEX.Scanner.Biz
 {
     public class biz_pop
     {
-        private biz_thread universe = new biz_thread();
+        private biz_thread worker = new biz_thread();
         /// <summary>
         /// The engine twain32_events named before this one took its place; close gives it back.
         /// </summary>
@@ -28,23 +28,23 @@ namespace QUANONEX.Scanner.Biz
         public void scan(int dsIndex)
         {
             frmHandler.ready.Reset();
-            universe.start();
+            worker.start();
             frmHandler.ready.WaitOne();
-            universe.frm_handler.Invoke(new Action(() =>
+            worker.frm_handler.Invoke(new Action(() =>
             {
-                universe.engine.AcquireError -= twain32_events._twain32_AcquireError;
-                universe.engine.AcquireError += (s, e) =>
+                worker.engine.AcquireError -= twain32_events._twain32_AcquireError;
+                worker.engine.AcquireError += (s, e) =>
                 {
                     error = e.Exception;
                     done.Set();
                 };
-                universe.engine.AcquireCompleted += (s, e) => done.Set();
-                universe.engine.ShowUI = true;
-                universe.engine.OpenDSM();
-                universe.engine.SourceIndex = dsIndex;
-                universe.engine.OpenDataSource();
-                biz_property_scanner_to_engine.Set(universe.engine, scanner_manager.get_scanner(dsIndex));
-                universe.engine.Acquire();
+                worker.engine.AcquireCompleted += (s, e) => done.Set();
+                worker.engine.ShowUI = true;
+                worker.engine.OpenDSM();
+                worker.engine.SourceIndex = dsIndex;
+                worker.engine.OpenDataSource();
+                biz_property_scanner_to_engine.Set(worker.engine, scanner_manager.get_scanner(dsIndex));
+                worker.engine.Acquire();
             }));
             done.WaitOne();
             if (error != null)
@@ -55,10 +55,10 @@ namespace QUANONEX.Scanner.Biz
 
         public void close()
         {
-            universe.frm_handler.Invoke(new Action(() =>
+            worker.frm_handler.Invoke(new Action(() =>
             {
-                universe.engine.CloseDataSource();
-                universe.engine.CloseDSM();
+                worker.engine.CloseDataSource();
+                worker.engine.CloseDSM();
                 Application.ExitThread();
             }));
             twain32_events.Init(main_engine);

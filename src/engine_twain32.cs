@@ -21,7 +21,7 @@ namespace QUANONEX.Scanner.Biz
         /// Static, so every instance shares one worker thread and one Twain32 engine; constructing
         /// a second engine_twain32 starts another thread and replaces this one.
         /// </summary>
-        private static biz_thread universe;
+        private static biz_thread worker;
         private static Form main_window;
         private static engine_twain32 current_object;
         /// <summary>
@@ -30,8 +30,8 @@ namespace QUANONEX.Scanner.Biz
         /// </summary>
         public engine_twain32(Form _main, ApplicationSettingsBase config, del_change_scanner _method)
         {
-            universe = new biz_thread();
-            universe.start();
+            worker = new biz_thread();
+            worker.start();
             Socket.biz_changeScan.change_scanner = new Socket.del_change_scanner(_method);
             config_manager.Init(config);
             current_object = this;
@@ -59,27 +59,27 @@ namespace QUANONEX.Scanner.Biz
             {
                 // Invoke runs the TWAIN calls on the worker thread that owns the engine and its
                 // hidden parent form, and blocks until they finish.
-                universe.frm_handler.Invoke(new Action(() =>
+                worker.frm_handler.Invoke(new Action(() =>
                 {
                     try
                     {
-                        universe.engine.CloseDataSource();
-                        universe.engine.CloseDSM();
-                        universe.engine.OpenDSM();
+                        worker.engine.CloseDataSource();
+                        worker.engine.CloseDSM();
+                        worker.engine.OpenDSM();
                         // 获取扫描仪列表
                         scanner_manager.Clear();
                         List<Device_Scanner> transList = new List<Device_Scanner>();
                         // Sources that are not TWAIN 2 compatible are skipped, even though the
                         // engine itself runs with TWAIN 2 disabled.
-                        for (int index = 0; index < universe.engine.SourcesCount; index++)
+                        for (int index = 0; index < worker.engine.SourcesCount; index++)
                         {
-                            if (universe.engine.GetIsSourceTwain2Compatible(index))
+                            if (worker.engine.GetIsSourceTwain2Compatible(index))
                             {
-                                Device_Scanner device_scanner = new Device_Scanner(universe.engine.GetSourceProductName(index))
+                                Device_Scanner device_scanner = new Device_Scanner(worker.engine.GetSourceProductName(index))
                                 {
                                     dsIndex = index
                                 };
-                                biz_property_engine_to_scanner.Set(universe.engine, device_scanner);
+                                biz_property_engine_to_scanner.Set(worker.engine, device_scanner);
                                 transList.Add(device_scanner);
                             }
                         }
@@ -155,7 +155,7 @@ namespace QUANONEX.Scanner.Biz
                         // the scanner as in use while the dialog is open.
                         config_environment.scan_state = true;
                         config_environment.scan_state_socket = true;
-                        universe.frm_handler.Invoke(new Action(() => universe.engine.CloseDataSource()));
+                        worker.frm_handler.Invoke(new Action(() => worker.engine.CloseDataSource()));
                         biz.scan(scanner.dsIndex);
                     }
                     catch (Exception ex)
@@ -215,13 +215,13 @@ namespace QUANONEX.Scanner.Biz
                         if (!config_environment.use_source_ui)
                         {
                             biz_engine_prepare.prepare();
-                            biz_property_scanner_to_engine.Set(universe.engine, scanner);
+                            biz_property_scanner_to_engine.Set(worker.engine, scanner);
                             // The page counter is reset before Acquire so that file names for this
                             // batch start again from zero.
                             file_manager.temp_count = 0;
-                            universe.frm_handler.Invoke(new Action(() =>
+                            worker.frm_handler.Invoke(new Action(() =>
                             {
-                                universe.engine.Acquire();
+                                worker.engine.Acquire();
                             }));
                         }
                         else
@@ -308,17 +308,17 @@ namespace QUANONEX.Scanner.Biz
             ResponseEntity entity = new ResponseEntity();
             try
             {
-                universe.frm_handler.Invoke(new Action(() =>
+                worker.frm_handler.Invoke(new Action(() =>
                 {
                     try
                     {
-                        universe.engine.CloseDataSource();
-                        universe.engine.SourceIndex = scanner.dsIndex;
-                        if (universe.engine.OpenDataSource())
+                        worker.engine.CloseDataSource();
+                        worker.engine.SourceIndex = scanner.dsIndex;
+                        if (worker.engine.OpenDataSource())
                         {
                             // Turns off the driver's progress indicators, because ShowUI is false
                             // for scans without the source dialog.
-                            universe.engine.SetCap(TwCap.Indicators, false);
+                            worker.engine.SetCap(TwCap.Indicators, false);
                             entity.Status = 1;
                             entity.Message = "ok";
                         }
@@ -371,7 +371,7 @@ namespace QUANONEX.Scanner.Biz
         private bool check_paper_method()
         {
             bool res = false;
-            object feeder_loaded = universe.engine.GetCap(TwCap.FeederLoaded);
+            object feeder_loaded = worker.engine.GetCap(TwCap.FeederLoaded);
             Twain32.Enumeration feeder_enumeration = feeder_loaded as Twain32.Enumeration;
             bool? feeder_flag = feeder_loaded as bool?;
             if (feeder_enumeration != null)

@@ -247,7 +247,7 @@ namespace QUANONEX.Scanner.Biz
             // Status -1 marks a response not yet decided. _params hands this same response object
             // and the inserted row to the uploader.
             ResponseEntity<response_http_uploadImg2> log_response = new ResponseEntity<response_http_uploadImg2> { Status = -1 };
-            upf _params = new upf() { entity = null, result = log_response, upload_type= upload_type_enum.normal };
+            upload_item _params = new upload_item() { entity = null, result = log_response, upload_type= upload_type_enum.normal };
             try
             {
                 string dstFileName = fileName;

@@ -86,7 +86,7 @@ namespace QUANONEX.Scanner
             return result;
         }
 
-        private void on_http_notify(upf result)
+        private void on_http_notify(upload_item result)
         {
             config_environment.on_error = result.result;
         }

@@ -36,7 +36,7 @@ namespace QUANONEX.Scanner.Biz
         /// Static, so every instance and the drain loop share one queue; whether it is empty also
         /// decides when finish notices are sent.
         /// </summary>
-        private static ConcurrentQueue<upf> queue = new ConcurrentQueue<upf>();
+        private static ConcurrentQueue<upload_item> queue = new ConcurrentQueue<upload_item>();
         private static readonly object lockObj = new object();
         /// <summary>
         /// Items taken off the queue whose upload has not ended yet; the finish notice waits for
@@ -46,7 +46,7 @@ namespace QUANONEX.Scanner.Biz
 
         /// <summary>
         /// Set by the host: on_net_broken fires when the server name cannot be resolved,
-        /// on_http_notify receives the upf itself, and on_http_notify2 receives JSON text for the
+        /// on_http_notify receives the upload_item itself, and on_http_notify2 receives JSON text for the
         /// front end.
         /// </summary>
         public static del_on_net_broken on_net_broken;
@@ -74,7 +74,7 @@ namespace QUANONEX.Scanner.Biz
         /// Only enqueues; nothing is sent unless start_http_upload has been called once to run the
         /// drain loop.
         /// </summary>
-        public void Upload(upf e_q)
+        public void Upload(upload_item e_q)
         {
             queue.Enqueue(e_q);
         }
@@ -92,7 +92,7 @@ namespace QUANONEX.Scanner.Biz
                 {
                     if (!queue.IsEmpty)
                     {
-                        upf eq = null;
+                        upload_item eq = null;
                         queue.TryDequeue(out eq);
                         if (eq != null)
                         {
@@ -153,7 +153,7 @@ namespace QUANONEX.Scanner.Biz
         /// 解析web端返回数据
         /// </summary>
         /// <param name="eq"></param>
-        private static void AfterUpload(upf eq)
+        private static void AfterUpload(upload_item eq)
         {
             try
             {
@@ -292,7 +292,7 @@ namespace QUANONEX.Scanner.Biz
         /// <summary>
         /// 根据考试批次，获得该批次的已上传数量
         /// </summary>
-        private static void notify_normal(upf eq)
+        private static void notify_normal(upload_item eq)
         {
             //单张硬件通知
             qty_of_upload qty_of_upload = new biz_db().get_upload_count_by_batchNumber(eq.entity.fi_batchSeq,
@@ -375,7 +375,7 @@ namespace QUANONEX.Scanner.Biz
         ///}
         ///
         /// </code>
-        private static void notify_reUpload(upf eq)
+        private static void notify_reUpload(upload_item eq)
         {
             response_reUpload_single_finish rs_single = new response_reUpload_single_finish();
             // fileIndex lists the database ids of all records of the sheet, for example "11,12"
@@ -433,7 +433,7 @@ namespace QUANONEX.Scanner.Biz
         /// Returns the result that the drain loop stores back into the item. A -1 from get_json
         /// returns at once, so no send, database update or notice follows.
         /// </summary>
-        private ResponseEntity<response_http_uploadImg2> Upload_1(upf eq)
+        private ResponseEntity<response_http_uploadImg2> Upload_1(upload_item eq)
         {
             if (eq.entity != null)
             {
@@ -565,7 +565,7 @@ namespace QUANONEX.Scanner.Biz
             return ret;
         }
 
-        private ResponseEntity<response_http_uploadImg2> upload_try(upf eq, string json, List<string> file_list)
+        private ResponseEntity<response_http_uploadImg2> upload_try(upload_item eq, string json, List<string> file_list)
         {
             ResponseEntity<response_http_uploadImg2> result = new ResponseEntity<response_http_uploadImg2>();
 
@@ -599,7 +599,7 @@ namespace QUANONEX.Scanner.Biz
         /// by a success stops after the second attempt. Only the last attempt's result reaches
         /// AfterUpload.
         /// </summary>
-        private void upload_thread(upf eq, NameValueCollection param_list, List<string> file_list)
+        private void upload_thread(upload_item eq, NameValueCollection param_list, List<string> file_list)
         {
             try
             {

@@ -49,7 +49,7 @@ namespace QUANONEX.Scanner.Biz.Socket
                 {
                     foreach (Database.tb_file_info entity in list)
                     {
-                        upf upload_file_info = new upf()
+                        upload_item upload_file_info = new upload_item()
                         {
                             entity = entity,
                             result = new ResponseEntity<response_http_uploadImg2>(),

@@ -7,7 +7,7 @@ using QUANONEX.Scanner.Database;
 
 namespace QUANONEX.Scanner.Biz
 {
-    public class upf
+    public class upload_item
     {
         /// <summary>
         /// 数据
