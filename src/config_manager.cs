@@ -22,13 +22,13 @@ namespace QUANONEX.Scanner.Biz
         public static string Get(string key)
         {
             string val = null;
-            var result = config.Properties[key];
-            if (result != null)
+            var property = config.Properties[key];
+            if (property != null)
             {
-                object result2 = config[key];
-                if (result2 != null)
+                object value = config[key];
+                if (value != null)
                 {
-                    val = result2.ToString();
+                    val = value.ToString();
                 }
             }
             return val;
@@ -37,8 +37,8 @@ namespace QUANONEX.Scanner.Biz
         public static bool Set(string key, string value)
         {
             bool isSuccess = false;
-            var result = config.Properties[key];
-            if (result != null)
+            var property = config.Properties[key];
+            if (property != null)
             {
                 // Only defined keys are written, and each write is saved at once.
                 config[key] = value;
