@@ -46,8 +46,8 @@ namespace QUANONEX.Scanner.Biz
 
         /// <summary>
         /// Set by the host: on_net_broken fires when the server name cannot be resolved,
-        /// on_http_notify receives the upload_item itself, and on_http_notify2 receives JSON text for the
-        /// front end.
+        /// on_http_notify receives the upload_item itself, and on_http_notify2 receives JSON text for
+        /// the front end.
         /// </summary>
         public static del_on_net_broken on_net_broken;
         public static del_http_notify on_http_notify;
