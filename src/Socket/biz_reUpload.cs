@@ -2,6 +2,7 @@ using QUANONEX.Scanner.Common;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace QUANONEX.Scanner.Biz.Socket
 {
@@ -47,7 +48,8 @@ namespace QUANONEX.Scanner.Biz.Socket
                 current_list = list;
                 if (list.Count > 0)
                 {
-                    foreach (Database.tb_file_info entity in list)
+                    // One item a sheet: its front side's item sends both sides, as notify_reUpload counts them.
+                    foreach (Database.tb_file_info entity in list.Where(x => x.fi_side == 1))
                     {
                         upload_item upload_file_info = new upload_item()
                         {

@@ -26,11 +26,11 @@ namespace QUANONEX.Scanner.Tests
         /// A scan whose upload is refused (no token, or an upload address that fails), so its sheets stay
         /// not uploaded.
         /// </summary>
-        private string scan_refused(web_page page, int sides, string uploadUrl = ProgramFixture.upload_url)
+        private string scan_refused(web_page page, int sides, string uploadUrl = ProgramFixture.upload_url, int paperSchema = 1)
         {
             string batch = ProgramFixture.new_batch();
             program.load_feeder(sides);
-            Assert.Equal(200, (int)program.start_scan(page, batch, 1, token: "", uploadUrl: uploadUrl)["code"]);
+            Assert.Equal(200, (int)program.start_scan(page, batch, paperSchema, token: "", uploadUrl: uploadUrl)["code"]);
             page.wait("uploadFinish");
             ProgramFixture.wait_until(() => new biz_db().get_by_subjectCode_batchNumber("S1", batch).Count(x => x.fi_upload_flag == -1) == sides, "uploads not refused");
             return batch;
@@ -134,12 +134,13 @@ namespace QUANONEX.Scanner.Tests
         }
 
         [Fact]
-        public void upload_again_sends_each_failed_sheet_and_is_refused_while_scanning()
+        public void upload_again_sends_each_failed_sheet_once_and_is_refused_while_scanning()
         {
-            string batch;
+            string batch, duplex;
             using (web_page scanning_page = new web_page())
             {
                 batch = scan_refused(scanning_page, 2);
+                duplex = scan_refused(scanning_page, 4, paperSchema: 2);
             }
             using (web_page page = new web_page())
             {
@@ -153,8 +154,14 @@ namespace QUANONEX.Scanner.Tests
                 page.send(new { action = "reUpload", subjectCode = "S1", batchNumber = batch, uploadUrl = ProgramFixture.upload_url, token = "t", jsonParam = "{}" });
                 Assert.Equal(1, (int)page.wait("finish")["uploadState"]);
                 page.wait("reUploadFinish", x => (int)x["number"] == 2 && (int)x["failedNumber"] == 0);
+
+                page.send(new { action = "reUpload", subjectCode = "S1", batchNumber = duplex, uploadUrl = ProgramFixture.upload_url, token = "t", jsonParam = "{}" });
+                page.wait("reUploadFinish", x => (string)x["batchNumber"] == duplex && (int)x["number"] == 2 && (int)x["failedNumber"] == 0);
+                // each send gives one finish
+                Assert.Equal(2, page.drain(1500).Count(x => (string)x["action"] == "finish" && (string)x["batchNumber"] == duplex));
             }
             Assert.Equal(2, new biz_db().get_upload_count_by_batchNumber(batch, "S1").qty_success);
+            Assert.All(new biz_db().get_by_subjectCode_batchNumber("S1", duplex), x => Assert.True(File.Exists(x.fi_full_name) && x.fi_full_name.Contains("complete"), x.fi_full_name));
         }
 
         [Fact]
